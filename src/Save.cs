@@ -1,0 +1,69 @@
+using System;
+using Newtonsoft.Json.Linq;
+
+namespace EMMA
+{
+	/// <summary>
+	/// Saved-game record built from short JSON keys. Every cast throws if its key is missing or
+	/// holds the wrong type.
+	/// </summary>
+	internal struct Save
+	{
+		public string InkSave;
+		public NourState NourState;
+		public DateTime Time;
+		public long PausedAt;
+		public long TimeElapsed;
+		public string LastChoicePath;
+		public int PostChoiceMessageNumber;
+		public int LastMessageID;
+
+		public Save(JToken s)
+		{
+			InkSave = (string)s["ctnt"];
+			NourState = (NourState)(int)s["nstt"];
+			// "d" holds DateTime ticks, not a formatted date.
+			Time = new DateTime((long)s["d"]);
+			PausedAt = (long)s["pa"];
+			TimeElapsed = (long)s["te"];
+			LastChoicePath = (string)s["lstc"];
+			PostChoiceMessageNumber = (int)s["nm"];
+			LastMessageID = (int)s["lmid"];
+		}
+	}
+
+	internal struct Selfie
+	{
+		public string Name;
+		public int Location;
+		public float Rotation;
+		public float Translation;
+		public Microsoft.Xna.Framework.Vector2 Blur;
+		public bool Downloaded;
+
+		/// <summary>
+		/// Reads positional array elements 1 through 7, so the array needs at least eight elements.
+		/// Blur takes its X from element 6 and its Y from element 5. Downloaded is true only when
+		/// element 7 equals 1.
+		/// </summary>
+		public Selfie(Newtonsoft.Json.Linq.JArray s)
+		{
+			this.Name = (string)s[1];
+			this.Location = (int)s[2];
+			this.Rotation = (float)s[3];
+			this.Translation = (float)s[4];
+			this.Blur = new Microsoft.Xna.Framework.Vector2((float)s[6], (float)s[5]);
+			this.Downloaded = (int)s[7] == 1;
+		}
+
+		public Selfie(string name, int location, float rotation, float translation, Microsoft.Xna.Framework.Vector2 blur, bool downloaded)
+		{
+			this.Name = name;
+			this.Location = location;
+			this.Rotation = rotation;
+			this.Translation = translation;
+			this.Blur = blur;
+			this.Downloaded = downloaded;
+		}
+	}
+}
