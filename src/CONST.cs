@@ -16,6 +16,6 @@ namespace EMMA {
     /// Online is declared first, so it is the default value of this enum.
     /// </summary>
     enum NourState {
-        Online, Busy, Away
+        Online, Busy, Away, InStore
     }
 }

@@ -135,7 +135,7 @@ namespace EMMA {
 		private static string[] landscapePictures = new string[] {
 			"citadellealep", "lesbos", "littlesyria", "mines", "neonazis", "nizipcamp", "nourfamillejaber", "ongles", "plagevintimille", "riviere", "ruines", "tag", "tentes", "vintimille"
 		};
-		private static bool useShader = true;
+		private static bool useShader = false;
 
 		public static float GetFontScale(float fontSize) {
 			return fontSize / Configuration.SpriteFontSize;

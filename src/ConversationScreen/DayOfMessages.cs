@@ -41,7 +41,7 @@ namespace EMMA.ConversationScreen
 
 
 			public void Close() {
-				caret.VFlip();
+				caret.VFlip(false);
 			}
 
 			public void Open() {

@@ -44,7 +44,7 @@ namespace EMMA.ConversationScreen
             isLoaded = (selfie == null || !selfie.Value.Downloaded) ? loading.NotLoaded : loading.Loaded;
 
             if (isLoaded == loading.NotLoaded)
-                Database.GetDB().AddSelfie(textureName, ((TheGame)parent.Game).ConversationScreen.Story.MapLocation);
+                Database.GetDB().AddSelfie(textureName, ((TheGame)parent.Game).ConversationScreen.Story.MapLocation, 0, 0, Vector2.Zero, false);
 
             // We need the pic to be a square
             this.parent.Resize(new Point(this.parent.Bounds.Width, this.parent.Bounds.Width));
