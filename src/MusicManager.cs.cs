@@ -67,6 +67,8 @@ namespace EMMA
 		}
 		protected int start(int id)
 		{
+			// A fade still running (a stop's fade-out) would otherwise act on the new track.
+			cancelFade();
 			// currentID is kept null while no track is set; evolve does nothing in that state.
 			if (currentID != null)
 			{
@@ -159,13 +161,6 @@ namespace EMMA
 				}
 				players[id].Dispose();
 				players[id] = null;
-			}
-			// Every hardStop call also drops the voice line, whichever slot it is given.
-			if (vocalPlayer != null)
-			{
-				vocalPlayer.Stop();
-				vocalPlayer.Dispose();
-				vocalPlayer = null;
 			}
 		}
 		/// <summary>

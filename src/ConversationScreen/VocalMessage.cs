@@ -207,7 +207,7 @@ namespace EMMA.ConversationScreen
         {
             // These handlers check the isPlaying value captured in the last Update rather than
             // asking the player directly.
-            if (musicManager.VocalPlayer != null && !isPlaying)
+            if (musicManager.VocalPlayer != null && isPlaying)
                 musicManager.VocalPlayer.Pause();
         }
 
