@@ -46,7 +46,7 @@ namespace EMMA.Droid
 	public class MainActivity : Microsoft.Xna.Framework.AndroidGameActivity,
 	GoogleApiClient.IConnectionCallbacks, GoogleApiClient.IOnConnectionFailedListener, IDownloaderClient
 	{
-		private TheGame game;
+		private AndroidGame game;
 		View view;
 
 		public static FirebaseAnalytics Analytics;
@@ -72,7 +72,7 @@ namespace EMMA.Droid
 #endif
 			AppEventsLogger.ActivateApp (this);
 
-			game = new TheGame ();
+			game = new AndroidGame ();
 
             Window.AddFlags(WindowManagerFlags.KeepScreenOn);
 

@@ -1,0 +1,37 @@
+// The host that plays Android's part: it launches MainActivity as the launcher would (OnCreate,
+// OnStart, OnResume, with the UI's queued work in between), then runs the game's loop in a
+// DesktopGL window, where the platform stand-in (stubs/MonoGame) turns clicks into touches and
+// focus changes into the activity's lifecycle.
+using System;
+using Android.OS;
+using Microsoft.Xna.Framework;
+
+namespace EMMA.Host
+{
+	static class Program
+	{
+		/// <summary>Creates and starts the activity; true when the game asked to run.</summary>
+		internal static bool Launch()
+		{
+			var activity = new Droid.MainActivity();
+			foreach (var step in new[] { "create", "start", "resume" })
+			{
+				activity.Perform(step);
+				Looper.Drain();
+			}
+			return AndroidPlatform.RunRequested;
+		}
+
+		static int Main()
+		{
+			if (!Launch())
+			{
+				Console.Error.WriteLine("The game did not start (see the messages above).");
+				return 1;
+			}
+			using (var game = AndroidPlatform.Game)
+				game.Run();
+			return 0;
+		}
+	}
+}

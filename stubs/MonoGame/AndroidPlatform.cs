@@ -1,0 +1,109 @@
+// Stand-in for MonoGame's Android platform layer (MonoGame.Framework.Android): AndroidGameActivity,
+// the static Game.Activity, the game's View registered as a service, Game.Run returning at once with
+// the loop started by the host once the activity has resumed, and the screen's touches fed to
+// TouchPanel (here from the mouse). It also lets the host play the phone each frame: the main
+// thread's queue, the window's focus as the activity's lifecycle, the arrow keys as the orientation
+// sensor, due alarms.
+using System;
+using System.Reflection;
+using Android.App;
+using Android.Views;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Input.Touch;
+
+namespace Microsoft.Xna.Framework
+{
+	public static class AndroidGameExtensions
+	{
+		static Activity activity;
+
+		extension(Game)
+		{
+			/// <summary>The activity the game runs in.</summary>
+			public static Activity Activity { get => activity; set => activity = value; }
+		}
+	}
+
+	public class AndroidGameActivity : Activity
+	{
+		protected override void OnCreate(Android.OS.Bundle savedInstanceState)
+		{
+			Game.Activity = this;
+			base.OnCreate(savedInstanceState);
+		}
+	}
+
+	public static class AndroidPlatform
+	{
+		/// <summary>The game created in the activity.</summary>
+		public static Game Game { get; private set; }
+		/// <summary>Set once the game asked to run; the host then starts the loop.</summary>
+		public static bool RunRequested { get; private set; }
+
+		static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static,
+			new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) });
+		static int touchId;
+		static Activity act => global::Microsoft.Xna.Framework.Game.Activity;
+
+		/// <summary>What MonoGame's Android Game constructor does: creates the game's View and registers
+		/// it as a service, and hooks the platform's input.</summary>
+		public static void Attach(Game game)
+		{
+			Game = game;
+			RunRequested = false;
+			game.Services.AddService(typeof(View), new View());
+			game.Components.Add(new Phone(game));
+			game.Deactivated += (s, e) => { if (act.Resumed) act.Perform("pause", "stop"); };
+			game.Activated += (s, e) => { if (act.Stopped) act.Perform("restart", "start", "resume"); };
+			game.Exiting += (s, e) => { if (act.Resumed) act.Perform("pause", "stop"); };
+		}
+
+		/// <summary>Android's Game.Run: returns at once, the loop starts after the activity resumed.</summary>
+		public static void Run(Game game) { RunRequested = true; }
+
+		/// <summary>A finger on the screen: pressed, moved or released at a window position.</summary>
+		public static void Touch(TouchLocationState state, Vector2 position)
+		{
+			if (state == TouchLocationState.Pressed)
+				touchId++;
+			addEvent.Invoke(null, new object[] { touchId, state, position });
+		}
+
+		class Phone : GameComponent
+		{
+			bool mouseDown;
+			Vector2 mouseAt;
+
+			public Phone(Game game) : base(game) { }
+
+			public override void Update(GameTime gameTime)
+			{
+				Android.OS.Looper.Drain();
+				var context = Android.App.Application.Context;
+				((AlarmManager)context?.GetSystemService(Android.Content.Context.AlarmService))?.FireDue(Java.Lang.JavaSystem.CurrentTimeMillis());
+
+				var keys = Keyboard.GetState();
+				float turn = (keys.IsKeyDown(Keys.Right) ? 1 : 0) - (keys.IsKeyDown(Keys.Left) ? 1 : 0);
+				if (turn != 0)
+					((Android.Hardware.SensorManager)context.GetSystemService(Android.Content.Context.SensorService))
+						.Turn(turn * 90f * (float)gameTime.ElapsedGameTime.TotalSeconds);
+
+				var mouse = Mouse.GetState();
+				bool down = mouse.LeftButton == ButtonState.Pressed && Game.IsActive;
+				var at = mouse.Position.ToVector2();
+				if (down && !mouseDown && act.Stopped)
+				{
+					// The task was in the background: the click brings it back, as its icon would.
+					act.Perform("restart", "start", "resume");
+					down = false;
+				}
+				else if (down != mouseDown)
+					Touch(down ? TouchLocationState.Pressed : TouchLocationState.Released, at);
+				else if (down && at != mouseAt)
+					Touch(TouchLocationState.Moved, at);
+				mouseDown = down;
+				mouseAt = at;
+			}
+		}
+	}
+}
