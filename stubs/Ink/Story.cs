@@ -85,7 +85,7 @@ namespace Ink.Runtime
 					for (int i = 0; i < count; i++)
 					{
 						JsValue choice = array.Get(i.ToString());
-						choices.Add(new Choice { text = choice.Get("text").AsString(), index = (int)choice.Get("index").AsNumber() });
+						choices.Add(new Choice { text = choice.Get("text").AsString(), index = (int)choice.Get("index").AsNumber(), pathStringOnChoice = choice.Get("pathStringOnChoice").AsString() });
 					}
 					return choices;
 				}
@@ -102,6 +102,7 @@ namespace Ink.Runtime
 	{
 		public string text { get; set; }
 		public int index { get; set; }
+		public string pathStringOnChoice { get; set; }
 	}
 
 	public class StoryState
