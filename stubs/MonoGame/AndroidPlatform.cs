@@ -3,9 +3,11 @@
 // the loop started by the host once the activity has resumed, and the screen's touches fed to
 // TouchPanel (here from the mouse). It also lets the host play the phone each frame: the main
 // thread's queue, the window's focus as the activity's lifecycle, the arrow keys as the orientation
-// sensor, due alarms.
+// sensor, Escape as the back key (a virtual SDL game controller whose Back button MonoGame reads as
+// GamePad Back, as it reports Android's back key), due alarms.
 using System;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Android.App;
 using Android.Views;
 using Microsoft.Xna.Framework.Input;
@@ -43,6 +45,12 @@ namespace Microsoft.Xna.Framework
 		static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static,
 			new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) });
 		static int touchId;
+		static IntPtr pad;
+		const string SDL = "libSDL2-2.0.so.0";
+		[DllImport(SDL)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+		[DllImport(SDL)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+		[DllImport(SDL)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+		[DllImport(SDL)] static extern void SDL_JoystickUpdate();
 		static Activity act => global::Microsoft.Xna.Framework.Game.Activity;
 
 		/// <summary>What MonoGame's Android Game constructor does: creates the game's View and registers
@@ -53,6 +61,9 @@ namespace Microsoft.Xna.Framework
 			RunRequested = false;
 			game.Services.AddService(typeof(View), new View());
 			game.Components.Add(new Phone(game));
+			// A game controller (type 1) with the standard buttons; button 4 is Back.
+			if (pad == IntPtr.Zero)
+				pad = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
 			game.Deactivated += (s, e) => { if (act.Resumed) act.Perform("pause", "stop"); };
 			game.Activated += (s, e) => { if (act.Stopped) act.Perform("restart", "start", "resume"); };
 			game.Exiting += (s, e) => { if (act.Resumed) act.Perform("pause", "stop"); };
@@ -69,9 +80,16 @@ namespace Microsoft.Xna.Framework
 			addEvent.Invoke(null, new object[] { touchId, state, position });
 		}
 
+		/// <summary>The back key pressed or let go; GamePad Back reads it from now on.</summary>
+		public static void Back(bool pressed)
+		{
+			SDL_JoystickSetVirtualButton(pad, 4, (byte)(pressed ? 1 : 0));
+			SDL_JoystickUpdate();
+		}
+
 		class Phone : GameComponent
 		{
-			bool mouseDown;
+			bool mouseDown, escapeDown;
 			Vector2 mouseAt;
 
 			public Phone(Game game) : base(game) { }
@@ -87,6 +105,9 @@ namespace Microsoft.Xna.Framework
 				if (turn != 0)
 					((Android.Hardware.SensorManager)context.GetSystemService(Android.Content.Context.SensorService))
 						.Turn(turn * 90f * (float)gameTime.ElapsedGameTime.TotalSeconds);
+
+				if (keys.IsKeyDown(Keys.Escape) != escapeDown)
+					Back(escapeDown = !escapeDown);
 
 				var mouse = Mouse.GetState();
 				bool down = mouse.LeftButton == ButtonState.Pressed && Game.IsActive;

@@ -1,0 +1,84 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input.Touch;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace EMMA.Tests
+{
+	/// <summary>
+	/// One game per test process, started through MainActivity as Android does (with HOME in a fresh
+	/// temporary folder), then driven frame by frame with a synthetic clock.
+	/// </summary>
+	static class TestHost
+	{
+		static TheGame game;
+		static TimeSpan total;
+		static readonly MethodInfo doUpdate = typeof(Game).GetMethod("DoUpdate", BindingFlags.NonPublic | BindingFlags.Instance);
+		static readonly MethodInfo doDraw = typeof(Game).GetMethod("DoDraw", BindingFlags.NonPublic | BindingFlags.Instance);
+		static object platform;
+		static MethodInfo pumpEvents;
+
+		/// <summary>The first screen shown once the game had started.</summary>
+		internal static Screen FirstScreen;
+
+		public static TheGame Game
+		{
+			get
+			{
+				if (game == null)
+				{
+					string home = Path.Combine(Path.GetTempPath(), "emma-test-" + Guid.NewGuid().ToString("N"));
+					Directory.CreateDirectory(home);
+					Environment.SetEnvironmentVariable("HOME", home);
+					Assert.True(Host.Program.Launch(), "the activity did not ask the game to run");
+					game = (TheGame)AndroidPlatform.Game;
+					// The first frame initializes the game (content, screen manager, splash screen).
+					game.RunOneFrame();
+					game.ScreenManager.ForEachScreen(s => FirstScreen ??= s);
+					// DesktopGL's loop reads the window's events (focus, devices) before each frame.
+					platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+					pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+				}
+				return game;
+			}
+		}
+
+		/// <summary>Runs frames of <paramref name="ms"/> milliseconds each: Update then Draw.</summary>
+		public static void Step(int frames = 1, double ms = 16)
+		{
+			var g = Game;
+			for (int i = 0; i < frames; i++)
+			{
+				var elapsed = TimeSpan.FromMilliseconds(ms);
+				total += elapsed;
+				var time = new GameTime(total, elapsed);
+				pumpEvents.Invoke(platform, null);
+				doUpdate.Invoke(g, new object[] { time });
+				doDraw.Invoke(g, new object[] { time });
+			}
+		}
+
+		/// <summary>A finger pressed for one frame then lifted at this screen position, through the
+		/// same path as the mouse; the next frame sees the tap.</summary>
+		public static void Tap(Vector2 position)
+		{
+			AndroidPlatform.Touch(TouchLocationState.Pressed, position);
+			Step();
+			AndroidPlatform.Touch(TouchLocationState.Released, position);
+		}
+
+		/// <summary>As a first start: the saves dropped and the screens restarted.</summary>
+		public static void Fresh()
+		{
+			var g = Game;
+			Database.GetDB().Reset();
+			g.ScreenManager.RemoveAllScreens();
+			g.ConversationScreen = null;
+			g.ScreenManager.AddScreen(g.IntroOrConversationScreen(), true, false);
+		}
+	}
+}
