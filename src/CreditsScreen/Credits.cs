@@ -125,7 +125,7 @@ namespace EMMA.CreditsScreen
                 // closing line is set separately below.
                 if (i < titles.Length - 1)
                 {
-                    position.Y += _lastElement.Bounds.Height + DayOfMessages.WithMargin() * 3;
+                    position.Y += _lastElement.Bounds.Height + DayOfMessages.WithMargin(0) * 3;
                 }
             }
 

@@ -2,6 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input.Touch;
 using EMMA.OptionsScreen;
+using EMMA.ConversationScreen;
 using System;
 
 namespace EMMA.CreditsScreen
