@@ -1,0 +1,95 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace EMMA.Tests
+{
+	public class MusicTests
+	{
+		// inkjs-compiled: MUSIC 5 / Nour = Salut / MUSIC EVOLVE / Nour = Encore / MUSIC STOP / Nour = Fin
+		const string Story = "{\"inkVersion\":21,\"root\":[[\"^MUSIC 5\",\"\\n\",\"^Nour = Salut\",\"\\n\",\"^MUSIC EVOLVE\",\"\\n\",\"^Nour = Encore\",\"\\n\",\"^MUSIC STOP\",\"\\n\",\"^Nour = Fin\",\"\\n\",[\"done\",{\"#n\":\"g-0\"}],null],\"done\",null],\"listDefs\":{}}";
+
+		class Lines : ConversationScreen.IMessageManager
+		{
+			public List<string> Added = new List<string>();
+			public bool IsFullScrolled => true;
+			public ConversationScreen.Message Add(int id, string content, DateTime? datetime, int y = 0, bool animate = true) { Added.Add(content); return null; }
+			public void Clean() { }
+		}
+
+		static object F(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		static float Volume(MediaPlayer p) => (float)F(F(p, "player"), "leftVolume");
+
+		static MusicManager quietGame()
+		{
+			var game = TestHost.Game;
+			game.ScreenManager.RemoveAllScreens();
+			TestHost.Step();
+			game.MusicManager.HardStop();
+			Configuration.Music = true;
+			return game.MusicManager;
+		}
+
+		[Fact]
+		public void MusicCommandsStartEvolveAndStopAtTheNextMessage()
+		{
+			var music = quietGame();
+			var players = (MediaPlayer[])F(music, "players");
+			var story = new StoryManager(TestHost.Game);
+			story.LoadContent(Story);
+			story.Start();
+			var lines = new Lines();
+			void readUntil(int count)
+			{
+				while (lines.Added.Count < count)
+				{
+					story.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100)), lines, null);
+					TestHost.Step(1, 100);
+				}
+			}
+
+			story.Update(new GameTime(), lines, null);
+			Assert.Null(players[0]); // MUSIC 5 waits for its message
+			readUntil(1);
+			Assert.Equal(5, (int?)F(music, "currentID"));
+			Assert.True(players[0].IsPlaying);
+			Assert.True(players[0].Duration > 5000); // read from boucle5_v1.mp3
+			TestHost.Step(30, 100);
+			Assert.InRange(Volume(players[0]), 0.4f, 0.6f); // fading in over 6 s
+
+			readUntil(2);
+			var first = players[0];
+			Assert.True(players[1].IsPlaying);
+			TestHost.Step(30, 100);
+			Assert.InRange(Volume(first), 0.4f, 0.6f);
+			Assert.InRange(Volume(players[1]), 0.4f, 0.6f);
+			TestHost.Step(31, 100);
+			Assert.Null(players[0]);
+			Assert.Equal(1f, Volume(players[1]));
+
+			readUntil(3);
+			var second = players[1];
+			TestHost.Step(30, 100);
+			Assert.InRange(Volume(second), 0.4f, 0.6f);
+			TestHost.Step(31, 100);
+			Assert.Null(players[1]);
+			Assert.False(second.IsPlaying);
+		}
+
+		[Fact]
+		public void TheEndMusicKeepsTheVoiceNote()
+		{
+			// When the voice note ends, End starts track 5 and evolves it; the note stays playable.
+			var music = quietGame();
+			music.PlayVocal("epilogue");
+			music.Change(5);
+			music.Change((int)MusicManager.OpCode.EVOLVE);
+			TestHost.Step(70, 100);
+			Assert.NotNull(music.VocalPlayer);
+			music.VocalPlayer.Start();
+			Assert.True(music.VocalIsPlaying);
+		}
+	}
+}
