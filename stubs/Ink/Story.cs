@@ -55,7 +55,12 @@ namespace Ink.Runtime
 		public Story(string json)
 		{
 			lock (InkJs.Lock)
+			{
 				story = InkJs.Engine.Construct(InkJs.Engine.GetValue("inkjs").Get("Story"), new JsString(json));
+				// The saved state holds every global variable, defaults included, as the C# runtime's did
+				// (inkjs leaves defaults out unless its VariablesState class says otherwise).
+				story.Get("variablesState").Get("constructor").AsObject().Set("dontSaveDefaultValues", false);
+			}
 			state = new StoryState(this);
 			variablesState = new VariablesState(this);
 		}
