@@ -6,6 +6,7 @@
 // sensor, Escape as the back key (a virtual SDL game controller whose Back button MonoGame reads as
 // GamePad Back, as it reports Android's back key), due alarms.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using Android.App;
@@ -87,12 +88,30 @@ namespace Microsoft.Xna.Framework
 			SDL_JoystickUpdate();
 		}
 
+		// SDL's events, watched as they arrive so that a click shorter than a frame still counts.
+		delegate int EventFilter(IntPtr userdata, IntPtr sdlEvent);
+		[DllImport(SDL)] static extern void SDL_AddEventWatch(EventFilter filter, IntPtr userdata);
+		static readonly EventFilter watch = OnSdlEvent;
+		static readonly Queue<(int type, Vector2 at)> events = new Queue<(int, Vector2)>();
+		const int KeyDown = 0x300, KeyUp = 0x301, MouseMotion = 0x400, MouseDown = 0x401, MouseUp = 0x402, Escape = 41;
+
+		static int OnSdlEvent(IntPtr userdata, IntPtr e)
+		{
+			int type = Marshal.ReadInt32(e);
+			var at = new Vector2(Marshal.ReadInt32(e, 20), Marshal.ReadInt32(e, 24));
+			bool left = type == MouseMotion ? (Marshal.ReadInt32(e, 16) & 1) != 0 : Marshal.ReadByte(e, 16) == 1;
+			bool escape = (type == KeyDown || type == KeyUp) && Marshal.ReadInt32(e, 16) == Escape && Marshal.ReadByte(e, 13) == 0;
+			if (escape || left && (type == MouseDown || type == MouseUp || type == MouseMotion))
+				lock (events)
+					events.Enqueue((type, at));
+			return 1;
+		}
+
 		class Phone : GameComponent
 		{
-			bool mouseDown, escapeDown;
-			Vector2 mouseAt;
+			bool ignoreClick;
 
-			public Phone(Game game) : base(game) { }
+			public Phone(Game game) : base(game) { SDL_AddEventWatch(watch, IntPtr.Zero); }
 
 			public override void Update(GameTime gameTime)
 			{
@@ -106,24 +125,25 @@ namespace Microsoft.Xna.Framework
 					((Android.Hardware.SensorManager)context.GetSystemService(Android.Content.Context.SensorService))
 						.Turn(turn * 90f * (float)gameTime.ElapsedGameTime.TotalSeconds);
 
-				if (keys.IsKeyDown(Keys.Escape) != escapeDown)
-					Back(escapeDown = !escapeDown);
-
-				var mouse = Mouse.GetState();
-				bool down = mouse.LeftButton == ButtonState.Pressed && Game.IsActive;
-				var at = mouse.Position.ToVector2();
-				if (down && !mouseDown && act.Stopped)
-				{
-					// The task was in the background: the click brings it back, as its icon would.
-					act.Perform("restart", "start", "resume");
-					down = false;
-				}
-				else if (down != mouseDown)
-					Touch(down ? TouchLocationState.Pressed : TouchLocationState.Released, at);
-				else if (down && at != mouseAt)
-					Touch(TouchLocationState.Moved, at);
-				mouseDown = down;
-				mouseAt = at;
+				// At most one press a frame, so that the game sees it before its release.
+				lock (events)
+					while (events.TryDequeue(out var e))
+					{
+						if (e.type == KeyDown || e.type == KeyUp)
+							Back(e.type == KeyDown);
+						else if (e.type == MouseDown && act.Stopped)
+						{
+							// The task was in the background: the click brings it back, as its icon would.
+							act.Perform("restart", "start", "resume");
+							ignoreClick = true;
+						}
+						else if (e.type == MouseUp && ignoreClick)
+							ignoreClick = false;
+						else if (!ignoreClick)
+							Touch(e.type == MouseDown ? TouchLocationState.Pressed : e.type == MouseUp ? TouchLocationState.Released : TouchLocationState.Moved, e.at);
+						if (e.type == KeyDown || e.type == MouseDown)
+							break;
+					}
 			}
 		}
 	}

@@ -57,6 +57,7 @@ namespace Android.App
 		/// "restart", "resume", "pause", "stop"), as Android calls them.</summary>
 		public void Perform(params string[] steps)
 		{
+			HostLog.Print("activity: " + string.Join(", ", steps));
 			foreach (var step in steps)
 				switch (step)
 				{
