@@ -1,5 +1,5 @@
 // The host that plays Android's part: it launches MainActivity as the launcher would (OnCreate,
-// OnStart, OnResume, with the UI's queued work in between), then runs the game's loop in a
+// OnStart, OnResume, then the user's answers to what it showed), then runs the game's loop in a
 // DesktopGL window, where the platform stand-in (stubs/MonoGame) turns clicks into touches and
 // focus changes into the activity's lifecycle.
 using System;
@@ -13,12 +13,9 @@ namespace EMMA.Host
 		/// <summary>Creates and starts the activity; true when the game asked to run.</summary>
 		internal static bool Launch()
 		{
-			var activity = new Droid.MainActivity();
-			foreach (var step in new[] { "create", "start", "resume" })
-			{
-				activity.Perform(step);
-				Looper.Drain();
-			}
+			new Droid.MainActivity().Perform("create", "start", "resume");
+			// The user answers what the activity showed (alerts, permission requests).
+			Looper.Drain();
 			return AndroidPlatform.RunRequested;
 		}
 
