@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using EMMA.Droid;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace EMMA.Tests
+{
+	public class OptionsTests
+	{
+		static object field(object o, string name)
+		{
+			for (var t = o.GetType(); t != null; t = t.BaseType)
+			{
+				var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+				if (f != null)
+					return f.GetValue(o);
+			}
+			return null;
+		}
+
+		/// <summary>The settings of a first start, in memory only.</summary>
+		static void defaults()
+		{
+			Configuration.CurrentLanguage = "fr";
+			Configuration.Speed = Configuration.Time = Configuration.SpeedType.Normal;
+			Configuration.Sound = Configuration.Music = Configuration.Vibration = true;
+			Configuration.FontSize = Configuration.FontSizes.Small;
+		}
+
+		/// <summary>What a new start of the game reads from the stored settings.</summary>
+		static void newStart()
+		{
+			TestHost.Game.Fonts.Clear();
+			typeof(TheGame).GetMethod("LoadContent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(TestHost.Game, null);
+		}
+
+		static OptionsScreen.OptionsScreen open()
+		{
+			TestHost.Fresh();
+			var options = new OptionsScreen.OptionsScreen();
+			TestHost.Game.ScreenManager.AddScreen(options, true, true);
+			TestHost.Step(2);
+			return options;
+		}
+
+		/// <summary>Scrolls the list to the button showing this text, then taps it.</summary>
+		static void tap(OptionsScreen.OptionsScreen options, string text)
+		{
+			var button = ((IEnumerable<Tuple<OptionsScreen.Button, Action>>)field(options, "buttons"))
+				.Select(b => b.Item1).First(b => ((TextGameElement)field(b, "label")).Text == text);
+			var list = (GameElementContainer)field(options, "list");
+			var scroll = list.GetType().BaseType.GetField("translation", BindingFlags.NonPublic | BindingFlags.Instance);
+			scroll.SetValue(list, new Point(0, Math.Min(0, list.Bounds.Bottom - (button.Bottom - ((Point)scroll.GetValue(list)).Y) - 1)));
+			TestHost.Step(1);
+			TestHost.Tap(button.Bounds.Center.ToVector2());
+			TestHost.Step(2);
+		}
+
+		[Fact]
+		public void SettingsChosenOnTheScreenAreStoredAndReadBackAtStart()
+		{
+			try
+			{
+				defaults();
+				var options = open();
+				tap(options, Constants.Get("options-language-en"));
+				tap(options, Constants.Get("options-speed-slow"));
+				tap(options, Constants.Get("options-time-quick"));
+				tap(options, Constants.GetOnOff("options-sound", true));
+				tap(options, Constants.GetOnOff("options-music", true));
+				tap(options, Constants.GetOnOff("options-vibration", true));
+				Assert.Equal("en", Database.GetDB().GetConfiguration("current-language"));
+				Assert.False(Configuration.Music);
+				// Applied through TheGame.Reset, which closes this screen for a new conversation.
+				tap(options, Constants.Get("options-font-size-large"));
+				Assert.IsType<AndroidConversationScreen>(TestHost.Game.ConversationScreen);
+
+				defaults();
+				newStart();
+				Assert.Equal("en", Configuration.CurrentLanguage);
+				Assert.Equal(Configuration.SpeedType.Slow, Configuration.Speed);
+				Assert.Equal(Configuration.SpeedType.Quick, Configuration.Time);
+				Assert.False(Configuration.Sound || Configuration.Music || Configuration.Vibration);
+				Assert.Equal(Configuration.FontSizes.Large, Configuration.FontSize);
+			}
+			finally
+			{
+				// Leaves a first start's settings, stored, for the tests that follow.
+				defaults();
+				foreach (var key in new[] { "current-language", "current-time", "current-speed", "current-font-size", "sound-on-off", "music-on-off", "vibration-on-off" })
+					Database.GetDB().SetConfiguration(key, null);
+				newStart();
+			}
+		}
+
+		[Fact]
+		public void RestartAsksForConfirmationFirst()
+		{
+			var options = open();
+			Database.GetDB().AddPath(3);
+			tap(options, Constants.Get("options-restart"));
+			Assert.NotEmpty(Database.GetDB().GetPaths());
+			tap(options, Constants.Get("options-restart-confirm"));
+			Assert.Empty(Database.GetDB().GetPaths());
+		}
+	}
+}
