@@ -333,7 +333,7 @@ namespace EMMA
         public void Save(Save save, bool isNew = false)
         {
             var saveDB = this.saveDB;
-            var newSave = JObject.FromObject(new { id = 0, ctnt = save.InkSave, state = save.NourState, time = save.Time.Ticks, paused = save.PausedAt, elapsed = save.TimeElapsed, last_path = save.LastChoicePath, last_idx = save.PostChoiceMessageNumber, last_msgID = save.LastMessageID });
+            var newSave = JObject.FromObject(new { id = 0, ctnt = save.InkSave, nstt = save.NourState, d = save.Time.Ticks, pa = save.PausedAt, te = save.TimeElapsed, lstc = save.LastChoicePath, nm = save.PostChoiceMessageNumber, lmid = save.LastMessageID });
 
             // Unlike the other branch, a language with no list yet gets its first save with id 0.
             if (saveDB[Configuration.CurrentLanguage] == null)
@@ -773,17 +773,47 @@ namespace EMMA
 
         public void CleanSavesAfter(DateTime Time, string lang)
         {
-
+            var saveDB = this.saveDB;
+            if (saveDB[lang] != null)
+            {
+                // The clock only moves forward, so the saves made later than Time are the last ones.
+                saveDB[lang].Where(_sv => (long)_sv["d"] > Time.Ticks).ToList().ForEach(_sv => _sv.Remove());
+                this.saveDB = saveDB;
+            }
         }
 
         public void CleanMessagesAfter(int ID)
         {
+            // IDs grow across days, so every day file is trimmed, and a day left empty is dropped.
+            var days = (JArray)messageDB;
+            foreach (var day in days.Select(_m => (string)_m).ToList())
+            {
+                string path = messageDBPath.Replace(".save", day + ".save");
+                JToken dayDB = read(path);
+                ((JArray)dayDB[messageDBName]).Where(_m => (int)_m[0] > ID).ToList().ForEach(_m => _m.Remove());
+                write(path, dayDB);
+                if (!dayDB[messageDBName].HasValues)
+                {
+                    File.Delete(path);
+                    days.Where(_m => (string)_m == day).ToList().ForEach(_m => _m.Remove());
+                }
+            }
+            messageDB = days;
 
+            messageCache = null;
+            cacheMessages(GetCurrentDate().ToString("MMdd"));
         }
 
         public void CleanChoicesAfter(string path)
         {
-
+            var choiceDB = (JArray)this.choiceDB;
+            // No path means no choice had been made yet: every choice goes.
+            int? idx = path == null ? -1 : (int?)choiceDB.FirstOrDefault(_c => (string)_c[2] == path)?[0];
+            if (idx != null)
+            {
+                choiceDB.Where(_c => (int)_c[0] > idx).ToList().ForEach(_c => choiceDB.Remove(_c));
+                this.choiceDB = choiceDB;
+            }
         }
     }
 }

@@ -119,7 +119,7 @@ namespace EMMA.ConversationScreen
             }
 
             // Emoji replies skip both animations and are shown whole immediately.
-            if (IsEmoji(nextText))
+            if (Message.IsEmoji(nextText))
             {
                 this.nextText = nextText;
                 onDisapparitionDone();

@@ -434,7 +434,7 @@ namespace EMMA.ConversationScreen
 		/// The default gap is MessageMargin.Y; joined bubbles use 5 units (scaled by ToRatio). For
 		/// example, 100 becomes 100 plus 46 scaled.
 		/// </summary>
-		public static int WithMargin(int height, bool small = false) {
+		public static int WithMargin(int height = 0, bool small = false) {
 			return small ? height + Configuration.ToRatio(5) : height + MessageMargin.Y;
 		}
 

@@ -30,14 +30,14 @@ namespace EMMA.ConversationScreen
 
             if (messageHeight <= Footer.Height)
             {
-                this.parent.Resize(height: Footer.Height);
+                this.parent.Resize(y: Footer.Height);
                 // Example: a 60 px text in a 100 px row gives a 20 px top padding.
                 padding.Y = (this.parent.Bounds.Height - messageHeight) / 2;
             }
             else
             {
                 padding.Y = Configuration.ToRatio(20);
-                this.parent.Resize(height: (messageHeight + padding.Y * 2));
+                this.parent.Resize(y: (messageHeight + padding.Y * 2));
             }
         }
 

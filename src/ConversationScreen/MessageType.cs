@@ -18,6 +18,7 @@ namespace EMMA.ConversationScreen
         public abstract void Draw(GameTime gameTime, SpriteBatch spriteBatch);
         public virtual String Time { get { return null; } }
         public int Length { get { return this.length; } }
+        protected Game Game { get { return parent.Game; } }
 
         public MessageType(Message parent)
         {
