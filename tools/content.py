@@ -50,9 +50,9 @@ TEXTURES = {
     'pictos/credits_monogameLogo': ((912, 200), flat(GREY)),
     'intro/EvneVel': ((363, 160), flat(GREY)), 'intro/Logo_FIGS': ((384, 160), flat(GREY)),
     'intro/arte_logo': ((480, 120), flat(GREY)), 'intro/Logo_Obnotra': ((640, 200), flat(GREY)),
-    'intro/CNC': ((400, 200), flat(GREY)), 'intro/03_ciel': (PORTRAIT, flat('#cfd8dc')),
-    'intro/02_forteresse': (PORTRAIT, flat('#b0bec5')), 'intro/01_ruines': ((1080, 2414), flat('#90a4ae')),
-    'intro/ecran_titre': (PORTRAIT, flat('#b0bec5')), 'selfies/fg/nour': (PORTRAIT, silhouette),
+    'intro/CNC': ((400, 200), flat(GREY)), 'intro/03_ciel': (PORTRAIT, flat('#607d8b')),
+    'intro/02_forteresse': (PORTRAIT, flat('#546e7a')), 'intro/01_ruines': ((1080, 2414), flat('#455a64')),
+    'intro/ecran_titre': (PORTRAIT, flat('#546e7a')), 'selfies/fg/nour': (PORTRAIT, silhouette),
 }
 for name in ['header_settings', 'header_map', 'option_arrowBack', 'photo_arrowClose', 'conv_scrollDown',
              'conv_playVocal', 'conv_pauseVocal', 'conv_sendMessage']:
