@@ -83,10 +83,12 @@ namespace EMMA.ConversationScreen
 		void appearanceStepOneDone()
 		{
 			var highFont = ((TheGame)Game).Fonts["Credits"];
-			// This scales a shared font in place, so each call grows its line spacing again by a
-			// factor of 1.3.
+			// The shared font's line spacing is raised by 30% while the text is laid out, then put
+			// back for the font's other users.
+			var lineSpacing = highFont.LineSpacing;
 			highFont.LineSpacing = (Int32)(highFont.LineSpacing * 1.3f);
 			Add(new CenteredWrappedTextGameElement(Game, Constants.Get("end-text-alt"), new Point(DayOfMessages.WithMargin(0, false), DayOfMessages.WithMargin(children[0].Location.Y + children[0].Bounds.Height, false)), bounds.Width - 2 * DayOfMessages.MessageMargin.X, Configuration.DarkGrey, null, highFont, Configuration.GetFontSize("credits")));
+			highFont.LineSpacing = lineSpacing;
 			children.Last().Alpha = 0f;
 		}
 
