@@ -275,8 +275,10 @@ namespace EMMA.IntroScreen
 				}
 				else
 				{
-					// Past the last step: idx is kept within steps so fadeToInter gets a card id.
-					--idx;
+					// Past the last step: while the last part's messages are up, idx is kept within
+					// steps so fadeToInter gets a card id; after that card it stays past steps.
+					if (messages != null)
+						--idx;
 					fadeToInter(idx);
 				}
 			}

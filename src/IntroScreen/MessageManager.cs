@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 namespace EMMA.IntroScreen
 {
 	/// <summary>
-	/// The intro chat of one part: its date on top, then each line below the last, Nour's on the
+	/// The intro chat of one part: its date on top (below the skip hint), then each line below the last, Nour's on the
 	/// left and Majd's on the right. The whole column moves up when a line would pass the bottom.
 	/// </summary>
 	class MessageManager : GameElementContainer, IMessageManager
@@ -22,7 +22,7 @@ namespace EMMA.IntroScreen
 		public MessageManager(Game game, DateTime date) : base(game, ((TheGame)game).Viewport)
 		{
 			string text = string.Format("{0} {1}", Utils.DayIDToDayString(Utils.DayID(date)), Utils.TimeString(date));
-			Add(new TextGameElement(game, text, new Point(bounds.Width / 2, margin), Color.White, new Vector2(0.5f, 0), Configuration.GetFontSize("message.date")));
+			Add(new TextGameElement(game, text, new Point(bounds.Width / 2, margin * 2), Color.White, new Vector2(0.5f, 0), Configuration.GetFontSize("message.date")));
 		}
 
 		protected override void LoadContent()
