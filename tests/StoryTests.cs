@@ -96,11 +96,13 @@ namespace EMMA.Tests
 			var screen = open(false);
 			play(screen, () => screen.Story.State == StoryState.Waiting && screen.Story.Story.currentChoices.Count == 3);
 			int count = Database.GetDB().GetDates().Sum(d => contents(Utils.DayID(d)).Length);
+			var status = screen.Story.NourState;
 			try
 			{
 				TestHost.Game.ChangeLanguage("en");
 				play(screen, () => screen.Story.State == StoryState.Waiting);
 				Assert.Equal(count, Database.GetDB().GetDates().Sum(d => contents(Utils.DayID(d)).Length));
+				Assert.Equal(status, screen.Story.NourState);
 				Assert.Equal(new[] { "athenes_201.0.c-0", "athenes_201.0.c-1", "athenes_201.0.c-2" }, screen.Story.Story.currentChoices.Select(c => c.pathStringOnChoice));
 				Assert.StartsWith("Nour = How are things", contents(Utils.DayID(Database.GetDB().GetCurrentDate())).Last());
 			}

@@ -132,13 +132,11 @@ namespace EMMA.ConversationScreen
 		#region Story
 		protected override Message AddMessage(IMessageManager messages, int id = 0, int y = 0)
 		{
-			lastMessageID = db.AddMessage(nextMessage, Utils.DayID(clock), Utils.TimeString(clock));
-			messagesSinceChoice++;
+			storeMessage();
 
 			Message message = base.AddMessage(messages, lastMessageID, y);
 			if (lastDirection == Message.Direction.In)
 			{
-				NourState = NourState.Online;
 				this.messages?.TickMessages();
 			}
 			else if (message != null)
@@ -151,6 +149,17 @@ namespace EMMA.ConversationScreen
 			checkLocation();
 
 			return message;
+		}
+
+		/// <summary>
+		/// Stores the pending message under the clock's day and time; Nour's sets her back Online.
+		/// </summary>
+		private void storeMessage()
+		{
+			lastMessageID = db.AddMessage(nextMessage, Utils.DayID(clock), Utils.TimeString(clock));
+			messagesSinceChoice++;
+			if (Utils.WhatDirIsThis(nextMessage) == Message.Direction.In)
+				NourState = NourState.Online;
 		}
 
 		/// <summary>
@@ -305,8 +314,7 @@ namespace EMMA.ConversationScreen
 				{
 					if (!Utils.FakeCmdCheck.IsMatch(nextMessage))
 					{
-						lastMessageID = db.AddMessage(nextMessage, Utils.DayID(clock), Utils.TimeString(clock));
-						messagesSinceChoice++;
+						storeMessage();
 						checkLocation();
 					}
 					nextMessage = null;
