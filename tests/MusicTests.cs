@@ -19,7 +19,15 @@ namespace EMMA.Tests
 			public void Clean() { }
 		}
 
-		static object F(object o, string name) => o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+		// inkjs-compiled: Nour = Salut / Nour = VOCAL epilogue
+		const string VocalStory = "{\"inkVersion\":21,\"root\":[[\"^Nour = Salut\",\"\\n\",\"^Nour = VOCAL epilogue\",\"\\n\",[\"done\",{\"#n\":\"g-0\"}],null],\"done\",null],\"listDefs\":{}}";
+
+		static object F(object o, string name)
+		{
+			for (var t = o.GetType(); ; t = t.BaseType)
+				if (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo f)
+					return f.GetValue(o);
+		}
 		static float Volume(MediaPlayer p) => (float)F(F(p, "player"), "leftVolume");
 
 		static MusicManager quietGame()
@@ -76,6 +84,49 @@ namespace EMMA.Tests
 			TestHost.Step(31, 100);
 			Assert.Null(players[1]);
 			Assert.False(second.IsPlaying);
+		}
+
+		[Fact]
+		public void VoiceNotePlaysPausesResumesAndItsEndShowsTheEndBlockWhoseRestartOpensTheCredits()
+		{
+			var game = TestHost.Game;
+			TestHost.Fresh();
+			TestHost.Step();
+			game.ScreenManager.RemoveAllScreens();
+			TestHost.Step();
+			var screen = game.CreateConversationScreen();
+			game.ScreenManager.AddScreen(screen, true, false);
+			screen.Story.LoadContent(VocalStory);
+			screen.Start();
+			var music = game.MusicManager;
+			music.DisposeOfVocalPlayer();
+			for (int i = 0; i < 100 && music.VocalPlayer == null; i++)
+				TestHost.Step(1, 500);
+			TestHost.Step(20, 100);
+			var messages = F(screen, "messages");
+			var bubble = ((IDictionary<string, ConversationScreen.DayOfMessages>)F(messages, "byDay"))[(string)F(messages, "lastDayID")].LastMessage;
+			void tap(GameElement e) { TestHost.Tap(e.Bounds.Center.ToVector2()); TestHost.Step(); }
+
+			tap(bubble);
+			Assert.True(music.VocalIsPlaying);
+			tap(bubble);
+			Assert.False(music.VocalIsPlaying);
+			int paused = music.VocalPosition;
+			Assert.InRange(paused, 1, music.VocalDuration - 1);
+			tap(bubble);
+			Assert.True(music.VocalIsPlaying);
+			Assert.True(music.VocalPosition >= paused);
+
+			music.VocalPlayer.SeekTo(music.VocalDuration);
+			TestHost.Step(140, 100);
+			var end = F(messages, "end");
+			Assert.NotNull(end);
+			Assert.NotNull(F(end, "nour"));
+			Assert.NotNull(F(end, "map"));
+			tap((GameElement)F(end, "credits"));
+			bool credits = false;
+			game.ScreenManager.ForEachScreen(s => credits |= s is CreditsScreen.CreditsScreen);
+			Assert.True(credits);
 		}
 
 		[Fact]
