@@ -391,7 +391,7 @@ namespace EMMA
         /// The texture is already given, so the null name passed on stops LoadContent from loading
         /// anything; the name is filled in afterwards.
         /// </summary>
-        public PictureGameElement(Game game, Texture2D texture, Point position, Point? size, Vector2? anchor = null) : this(game, null, position, size, anchor)
+        public PictureGameElement(Game game, Texture2D texture, Point position, Point? size, Vector2? anchor = null) : this(game, (string)null, position, size, anchor)
         {
             this.texture = texture;
             this.textureName = texture.Name;
