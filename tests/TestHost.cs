@@ -24,6 +24,8 @@ namespace EMMA.Tests
 
 		/// <summary>The first screen shown once the game had started.</summary>
 		internal static Screen FirstScreen;
+		static readonly string[] settingKeys = { "current-language", "current-time", "current-speed", "current-font-size", "sound-on-off", "music-on-off", "vibration-on-off" };
+		static string[] firstSettings;
 
 		public static TheGame Game
 		{
@@ -39,6 +41,7 @@ namespace EMMA.Tests
 					// The first frame initializes the game (content, screen manager, splash screen).
 					game.RunOneFrame();
 					game.ScreenManager.ForEachScreen(s => FirstScreen ??= s);
+					firstSettings = Array.ConvertAll(settingKeys, Database.GetDB().GetConfiguration);
 					// DesktopGL's loop reads the window's events (focus, devices) before each frame.
 					platform = typeof(Game).GetField("Platform", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
 					pumpEvents = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
@@ -71,11 +74,18 @@ namespace EMMA.Tests
 			AndroidPlatform.Touch(TouchLocationState.Released, position);
 		}
 
-		/// <summary>As a first start: the saves dropped and the screens restarted.</summary>
+		/// <summary>As a first start: the saves dropped, the first start's settings back (read again by
+		/// the game with its fonts), the music stopped and the screens restarted.</summary>
 		public static void Fresh()
 		{
 			var g = Game;
-			Database.GetDB().Reset();
+			var db = Database.GetDB();
+			db.Reset();
+			for (int i = 0; i < settingKeys.Length; i++)
+				db.SetConfiguration(settingKeys[i], firstSettings[i]);
+			g.Fonts.Clear();
+			typeof(TheGame).GetMethod("LoadContent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, null);
+			g.MusicManager.HardStop();
 			g.ScreenManager.RemoveAllScreens();
 			g.ConversationScreen = null;
 			g.ScreenManager.AddScreen(g.IntroOrConversationScreen(), true, false);
