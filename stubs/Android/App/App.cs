@@ -154,9 +154,14 @@ namespace Android.App
 		{
 			Cancel(operation);
 			alarms.Add((triggerAtMillis, operation));
+			HostLog.Print($"alarm {operation.RequestCode} set in {(triggerAtMillis - Java.Lang.JavaSystem.CurrentTimeMillis()) / 1000} s for {operation.Intent.Component.Name}");
 		}
 
-		public void Cancel(PendingIntent operation) { alarms.RemoveAll(a => a.operation.Matches(operation)); }
+		public void Cancel(PendingIntent operation)
+		{
+			if (alarms.RemoveAll(a => a.operation.Matches(operation)) > 0)
+				HostLog.Print($"alarm {operation.RequestCode} cancelled");
+		}
 
 		/// <summary>The system's part: alarms due at <paramref name="now"/> are removed and broadcast to
 		/// the receiver their intent names.</summary>
