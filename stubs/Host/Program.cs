@@ -13,6 +13,9 @@ namespace EMMA.Host
 		/// <summary>Creates and starts the activity; true when the game asked to run.</summary>
 		internal static bool Launch()
 		{
+			// Android gives the app its own personal folder; here it is $HOME/Documents, which .NET
+			// reports as "" until it exists.
+			System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.DoNotVerify));
 			new Droid.MainActivity().Perform("create", "start", "resume");
 			// The user answers what the activity showed (alerts, permission requests).
 			Looper.Drain();
