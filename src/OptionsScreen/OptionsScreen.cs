@@ -149,7 +149,7 @@ namespace EMMA.OptionsScreen
 			int height = 0;
 			for (int i = 0; i < choices.Length; i++)
 			{
-				row[i] = new RoundButton(game, 0, choices[i].Item1, null, choices[i].Item2 ? Configuration.MainColor : Color.White,
+				row[i] = new RoundButton(game, 1, choices[i].Item1, null, choices[i].Item2 ? Configuration.MainColor : Color.White,
 					choices[i].Item2 ? Color.White : Configuration.DarkGrey, new Point(margin + i * (width + gap), y), width);
 				height = Math.Max(height, row[i].Bounds.Height);
 			}
