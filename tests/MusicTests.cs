@@ -99,12 +99,17 @@ namespace EMMA.Tests
 			screen.Story.LoadContent(VocalStory);
 			screen.Start();
 			var music = game.MusicManager;
-			music.DisposeOfVocalPlayer();
-			for (int i = 0; i < 100 && music.VocalPlayer == null; i++)
+			var messages = F(screen, "messages");
+			GameElement last()
+			{
+				var days = (IDictionary<string, ConversationScreen.DayOfMessages>)F(messages, "byDay");
+				var id = (string)F(messages, "lastDayID");
+				return id != null && days.ContainsKey(id) ? days[id].LastMessage : null;
+			}
+			for (int i = 0; i < 100 && !(last() is ConversationScreen.VocalMessageReceived); i++)
 				TestHost.Step(1, 500);
 			TestHost.Step(20, 100);
-			var messages = F(screen, "messages");
-			var bubble = ((IDictionary<string, ConversationScreen.DayOfMessages>)F(messages, "byDay"))[(string)F(messages, "lastDayID")].LastMessage;
+			var bubble = last();
 			void tap(GameElement e) { TestHost.Tap(e.Bounds.Center.ToVector2()); TestHost.Step(); }
 
 			tap(bubble);
