@@ -24,7 +24,11 @@ def corner(w, h):  # opaque outside the quarter circle: the stencil cuts the bub
 
 def labelled(name, colour='#cfd8dc'):  # a flat picture showing its own name
     return lambda w, h: ['xc:' + colour, '-font', 'DejaVu-Sans', '-pointsize', '64', '-fill', DARK,
-                         '-gravity', 'center', '-annotate', '0', name]
+                         '-gravity', 'north', '-annotate', '+0+%d' % (h // 5), name]
+
+def line(points, colour=GREY):  # a stroked polyline: ticks, chevrons
+    return lambda w, h: ['xc:none', '-stroke', colour, '-strokewidth', '5', '-fill', 'none',
+                         '-draw', 'stroke-linecap round stroke-linejoin round polyline ' + points]
 
 def silhouette(w, h):
     return ['xc:none'] + circles([(w / 2, h * .47, w * .2, PALE)]) + \
@@ -44,8 +48,9 @@ TEXTURES = {
     'medaillon': ((128, 128), disc(PALE)), 'pictos/credits_ligneTitre': ((300, 4), flat('white')),
     'pictos/header_statusConnected': ((32, 32), disc('#4caf50')), 'pictos/header_statusBusy': ((32, 32), disc('#ff9800')),
     'pictos/header_statusOffline': ((32, 32), disc('#9e9e9e')), 'pictos/header_map_glow': ((96, 96), disc('#fff59d')),
-    'pictos/conv_messageSend': ((48, 32), flat(GREY)), 'pictos/conv_messageRead': ((48, 32), flat('#64b5f6')),
-    'pictos/conv_date-chevron': ((32, 20), flat(GREY)), 'pictos/photo_download': ((96, 96), disc('white')),
+    'pictos/conv_messageSend': ((48, 32), line('5,16 17,27 43,5')),
+    'pictos/conv_messageRead': ((48, 32), line('5,16 17,27 43,5', '#64b5f6')),
+    'pictos/conv_date-chevron': ((32, 20), line('3,3 16,16 29,3')), 'pictos/photo_download': ((96, 96), disc('white')),
     'pictos/credits_logos': ((900, 200), flat(GREY)), 'pictos/credits_inkLogo': ((320, 120), flat(GREY)),
     'pictos/credits_monogameLogo': ((912, 200), flat(GREY)),
     'intro/EvneVel': ((363, 160), flat(GREY)), 'intro/Logo_FIGS': ((384, 160), flat(GREY)),
