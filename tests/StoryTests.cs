@@ -134,10 +134,10 @@ namespace EMMA.Tests
 		[Fact]
 		public void QuickTimeSkipsTheWaitButTheClockAndStatusFollowIt()
 		{
+			var screen = open(true);
 			Configuration.Time = Configuration.SpeedType.Quick;
 			try
 			{
-				var screen = open(true);
 				play(screen, () => screen.Story.NourState == NourState.Busy);
 				TestHost.Step(40, 500);
 				Assert.Equal(new[] { "Nour = Hello?", "Nour = Back." }, contents("0304"));

@@ -215,14 +215,12 @@ namespace EMMA.ConversationScreen
 				return;
 			}
 
-			// Once the waits before it are over, Nour is typing (or Majd types what he won't send).
-			if (!typing && !inSender && timeBeforeNextMessage <= typingTime)
+			// Once the waits before it are over, Nour is typing; the typebox scrolls to the bottom, so
+			// not while the player reads older messages.
+			if (!typing && !isMajd && timeBeforeNextMessage <= typingTime && this.messages.IsFullScrolled)
 			{
 				typing = true;
-				if (!isMajd)
-					this.messages.AddTypebox();
-				else if (isFake)
-					screen.SetTextInSender(Utils.FakeCmdCheck.Replace(MessageManager.CleanMessageContent(nextMessage), "").Trim());
+				this.messages.AddTypebox();
 			}
 
 			base.updateRunninWhenNextMessage(gameTime, messages);
@@ -303,6 +301,7 @@ namespace EMMA.ConversationScreen
 			messagesSinceChoice = 0;
 			lastMessageID = -1;
 			nextMessage = null;
+			NourState = NourState.Online;
 			MapLocation = -1;
 			replaying = true;
 			save(false, false, false);
