@@ -277,6 +277,8 @@ namespace EMMA
 						// so removing it later clears the rest.
 						screenStack.Pop();
 					}
+					while (screenStack.Count > 0 && !screens.Contains(screenStack.Peek()))
+						screenStack.Pop();
 					if (screenStack.Count > 0)
 					{
 						onlyUpdateThis = screenStack.Pop();

@@ -157,6 +157,7 @@ namespace EMMA.Tests
 			play(screen, () => screen.Story.State == StoryState.Waiting);
 			TestHost.Game.Choose();
 			TestHost.Game.ToBackground();
+			Assert.Null(screen.Story.GetNextNotification()); // Majd's own reply is not notified
 
 			var again = open(true, true);
 			play(again, () => contents("0304").Length == 4);

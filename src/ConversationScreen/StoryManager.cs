@@ -119,11 +119,12 @@ namespace EMMA.ConversationScreen
 		}
 
 		/// <summary>
-		/// The pending message and the milliseconds until it is due, or null when none is pending.
+		/// The pending message and the milliseconds until it is due, or null when none is pending;
+		/// only Nour's messages are notified, a FAKE is none.
 		/// </summary>
 		public Notification? GetNextNotification()
 		{
-			if (nextMessage == null)
+			if (nextMessage == null || Utils.WhatDirIsThis(nextMessage) == Message.Direction.Out || Utils.FakeCmdCheck.IsMatch(nextMessage))
 				return null;
 			return new Notification { Content = MessageManager.CleanMessageContent(nextMessage), Time = (long)timeBeforeNextMessage };
 		}
