@@ -219,8 +219,10 @@ namespace EMMA
         protected override void Dispose(bool disposing)
         {
             // Content is unloaded before the base disposal, so subclasses releasing resources in
-            // UnloadContent also release them on disposal.
-            UnloadContent();
+            // UnloadContent also release them on disposal; the finalizer (disposing false) leaves
+            // it alone, as the game objects it would reach may already be gone.
+            if (disposing)
+                UnloadContent();
             base.Dispose(disposing);
         }
 
