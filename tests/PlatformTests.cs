@@ -69,9 +69,11 @@ namespace EMMA.Tests
 			TestHost.Step(2);
 			var activity = Game.Activity;
 			Assert.True(activity.Resumed);
+			// Held for one frame only: each frame that sees it pressed moves the task back again.
 			AndroidPlatform.Back(true);
-			TestHost.Step(2);
+			TestHost.Step();
 			AndroidPlatform.Back(false);
+			TestHost.Step();
 			Assert.True(activity.Stopped);
 			activity.Perform("restart", "start", "resume");
 			TestHost.Step();
