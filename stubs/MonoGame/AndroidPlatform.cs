@@ -144,6 +144,11 @@ namespace Microsoft.Xna.Framework
 						if (e.type == KeyDown || e.type == MouseDown)
 							break;
 					}
+
+				// Android stops the game's loop between OnPause and OnResume: only the phone goes on.
+				foreach (var component in Game.Components)
+					if (component != this && component is GameComponent other)
+						other.Enabled = act.Resumed;
 			}
 		}
 	}
