@@ -9,17 +9,6 @@ namespace EMMA.Tests
 {
 	public class CameraTests
 	{
-		static T F<T>(object o, string name)
-		{
-			for (var t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (f != null)
-					return (T)f.GetValue(o);
-			}
-			return default(T);
-		}
-
 		static T screen<T>() where T : Screen
 		{
 			T found = null;
@@ -31,33 +20,27 @@ namespace EMMA.Tests
 		public void AShotStoresTheSelfieWithTheDetectorsRotationAndSendsThePictureChoice()
 		{
 			var game = TestHost.Game;
-			TestHost.Fresh();
-			TestHost.Step();
-			game.ScreenManager.RemoveAllScreens();
-			TestHost.Step();
-			var conversation = game.CreateConversationScreen();
-			game.ScreenManager.AddScreen(conversation, true, false);
-			conversation.Start();
+			var conversation = TestHost.Conversation();
 			// Plays the prototype story up to Majd's picture choice.
 			for (int i = 0; i < 4000 && !(conversation.Story.State == StoryState.Waiting && conversation.Story.Story.currentChoices.Any(c => c.text.StartsWith("IMAGE"))); i++)
 			{
 				if (conversation.Story.State == StoryState.Waiting && conversation.Story.Story.currentChoices.Count > 0)
 					game.Choose();
-				else if (F<ConversationScreen.TextMessageToSend>(conversation, "sender").HasText)
-					TestHost.Tap(F<ConversationScreen.TextMessageToSend>(conversation, "sender").Bounds.Center.ToVector2());
+				else if (TestHost.Field<ConversationScreen.TextMessageToSend>(conversation, "sender").HasText)
+					TestHost.Tap(TestHost.Field<ConversationScreen.TextMessageToSend>(conversation, "sender").Bounds.Center.ToVector2());
 				TestHost.Step(1, 500);
 			}
 			TestHost.Step(20);
 
-			var footer = F<ConversationScreen.Footer>(conversation, "footer");
+			var footer = TestHost.Field<ConversationScreen.Footer>(conversation, "footer");
 			CameraScreen.CameraScreen open()
 			{
-				TestHost.Tap(F<PictureGameElement>(footer, "pictureButton").Bounds.Center.ToVector2());
+				TestHost.Tap(TestHost.Field<PictureGameElement>(footer, "pictureButton").Bounds.Center.ToVector2());
 				TestHost.Step();
 				return screen<CameraScreen.CameraScreen>();
 			}
 			// Back closes the camera without choosing; the choice is still there to open it again.
-			TestHost.Tap(F<Rectangle>(open(), "backZone").Center.ToVector2());
+			TestHost.Tap(TestHost.Field<Rectangle>(open(), "backZone").Center.ToVector2());
 			TestHost.Step(2);
 			Assert.Null(screen<CameraScreen.CameraScreen>());
 			Assert.Null(Database.GetDB().GetSelfie("salon-majd"));
@@ -70,7 +53,7 @@ namespace EMMA.Tests
 			sensors.Turn(10);
 			sensors.Turn(40);
 			TestHost.Step();
-			TestHost.Tap(F<Rectangle>(camera, "shutterZone").Center.ToVector2());
+			TestHost.Tap(TestHost.Field<Rectangle>(camera, "shutterZone").Center.ToVector2());
 			TestHost.Step(2);
 
 			var selfie = Database.GetDB().GetSelfie("salon-majd");

@@ -11,17 +11,6 @@ namespace EMMA.Tests
 {
 	public class IntroTests
 	{
-		static object field(object o, string name)
-		{
-			for (var t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (f != null)
-					return f.GetValue(o);
-			}
-			return null;
-		}
-
 		static string bare(string s) => Regex.Replace(s, @"\s", "");
 
 		/// <summary>The lines part n shows, read from its ink file as StoryManager reads it.</summary>
@@ -55,21 +44,21 @@ namespace EMMA.Tests
 			var intro = startIntro();
 			var seen = new List<object>();
 			var lines = new List<string>();
-			for (int i = 0; i < 3000 && (short)field(intro, "idx") < 2; i++)
+			for (int i = 0; i < 3000 && (short)TestHost.Field<object>(intro, "idx") < 2; i++)
 			{
 				TestHost.Step(1, 100);
-				var messages = field(intro, "messages");
+				var messages = TestHost.Field<object>(intro, "messages");
 				if (messages == null)
 					continue;
-				foreach (var m in (IList<GameElement>)field(messages, "children"))
+				foreach (var m in (IList<GameElement>)TestHost.Field<object>(messages, "children"))
 					if (m is IntroScreen.IntroMessage && !seen.Contains(m))
 					{
 						seen.Add(m);
-						lines.Add(bare(((TextMessage)field(m, "messageType")).Text));
+						lines.Add(bare(((TextMessage)TestHost.Field<object>(m, "messageType")).Text));
 					}
 			}
 			Assert.Equal(partLines(1).Concat(partLines(2)), lines);
-			Assert.Equal((short)2, (short)field(intro, "idx"));
+			Assert.Equal((short)2, (short)TestHost.Field<object>(intro, "idx"));
 		}
 
 		[Fact]
@@ -79,15 +68,15 @@ namespace EMMA.Tests
 			var middle = TestHost.Game.Viewport.Center.ToVector2();
 			TestHost.Tap(middle);
 			TestHost.Step(30);
-			Assert.Equal((short)0, (short)field(intro, "idx"));
-			Assert.True(((GameElement)field(intro, "skip")).Alpha > 0);
+			Assert.Equal((short)0, (short)TestHost.Field<object>(intro, "idx"));
+			Assert.True(((GameElement)TestHost.Field<object>(intro, "skip")).Alpha > 0);
 
 			TestHost.Tap(middle);
 			TestHost.Step(2);
-			Assert.True((short)field(intro, "idx") >= 2);
+			Assert.True((short)TestHost.Field<object>(intro, "idx") >= 2);
 
 			// The conversation loads on a worker thread, in real time.
-			for (int i = 0; i < 1500 && !(bool)field(intro, "canSkipToNext"); i++)
+			for (int i = 0; i < 1500 && !(bool)TestHost.Field<object>(intro, "canSkipToNext"); i++)
 			{
 				TestHost.Step(1, 20);
 				// The worker's texture loads wait on MonoGame's UI-thread queue, which DesktopGL's

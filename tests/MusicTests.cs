@@ -22,12 +22,7 @@ namespace EMMA.Tests
 		// inkjs-compiled: Nour = Salut / Nour = VOCAL epilogue
 		const string VocalStory = "{\"inkVersion\":21,\"root\":[[\"^Nour = Salut\",\"\\n\",\"^Nour = VOCAL epilogue\",\"\\n\",[\"done\",{\"#n\":\"g-0\"}],null],\"done\",null],\"listDefs\":{}}";
 
-		static object F(object o, string name)
-		{
-			for (var t = o.GetType(); ; t = t.BaseType)
-				if (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo f)
-					return f.GetValue(o);
-		}
+		static object F(object o, string name) => TestHost.Field<object>(o, name);
 		static float Volume(MediaPlayer p) => (float)F(F(p, "player"), "leftVolume");
 
 		static MusicManager quietGame()
@@ -90,14 +85,7 @@ namespace EMMA.Tests
 		public void VoiceNotePlaysPausesResumesAndItsEndShowsTheEndBlockWhoseRestartOpensTheCredits()
 		{
 			var game = TestHost.Game;
-			TestHost.Fresh();
-			TestHost.Step();
-			game.ScreenManager.RemoveAllScreens();
-			TestHost.Step();
-			var screen = game.CreateConversationScreen();
-			game.ScreenManager.AddScreen(screen, true, false);
-			screen.Story.LoadContent(VocalStory);
-			screen.Start();
+			var screen = TestHost.Conversation(VocalStory);
 			var music = game.MusicManager;
 			var messages = F(screen, "messages");
 			GameElement last()

@@ -10,17 +10,6 @@ namespace EMMA.Tests
 {
 	public class OptionsTests
 	{
-		static object field(object o, string name)
-		{
-			for (var t = o.GetType(); t != null; t = t.BaseType)
-			{
-				var f = t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (f != null)
-					return f.GetValue(o);
-			}
-			return null;
-		}
-
 		/// <summary>The settings of a first start, in memory only.</summary>
 		static void defaults()
 		{
@@ -49,9 +38,9 @@ namespace EMMA.Tests
 		/// <summary>Scrolls the list to the button showing this text, then taps it.</summary>
 		static void tap(OptionsScreen.OptionsScreen options, string text)
 		{
-			var button = ((IEnumerable<Tuple<OptionsScreen.Button, Action>>)field(options, "buttons"))
-				.Select(b => b.Item1).First(b => ((TextGameElement)field(b, "label")).Text == text);
-			var list = (GameElementContainer)field(options, "list");
+			var button = ((IEnumerable<Tuple<OptionsScreen.Button, Action>>)TestHost.Field<object>(options, "buttons"))
+				.Select(b => b.Item1).First(b => ((TextGameElement)TestHost.Field<object>(b, "label")).Text == text);
+			var list = (GameElementContainer)TestHost.Field<object>(options, "list");
 			var scroll = list.GetType().BaseType.GetField("translation", BindingFlags.NonPublic | BindingFlags.Instance);
 			scroll.SetValue(list, new Point(0, Math.Min(0, list.Bounds.Bottom - (button.Bottom - ((Point)scroll.GetValue(list)).Y) - 1)));
 			TestHost.Step(1);

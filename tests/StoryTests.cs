@@ -16,26 +16,12 @@ namespace EMMA.Tests
 	/// </summary>
 	public class StoryTests
 	{
-		static T F<T>(Conversation screen, string name) => (T)typeof(Conversation).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
+		static T F<T>(Conversation screen, string name) => TestHost.Field<T>(screen, name);
 
 		static string testStory([CallerFilePath] string source = "") => File.ReadAllText(Path.Combine(Path.GetDirectoryName(source), "data", "story.json"));
 
 		/// <summary>A conversation screen as the game adds it; with fresh saves unless resume.</summary>
-		static Conversation open(bool testStory, bool resume = false)
-		{
-			var game = TestHost.Game;
-			if (!resume)
-				TestHost.Fresh();
-			TestHost.Step();
-			game.ScreenManager.RemoveAllScreens();
-			TestHost.Step();
-			var screen = game.CreateConversationScreen();
-			game.ScreenManager.AddScreen(screen, true, false);
-			if (testStory)
-				screen.Story.LoadContent(StoryTests.testStory());
-			screen.Start();
-			return screen;
-		}
+		static Conversation open(bool testStory, bool resume = false) => TestHost.Conversation(testStory ? StoryTests.testStory() : null, resume);
 
 		/// <summary>Plays as a player: chooses the first choice, sends Majd's lines with a tap.</summary>
 		static void play(Conversation screen, Func<bool> until)

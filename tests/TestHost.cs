@@ -74,6 +74,33 @@ namespace EMMA.Tests
 			AndroidPlatform.Touch(TouchLocationState.Released, position);
 		}
 
+		/// <summary>A private field of an object, looked up through its base classes.</summary>
+		internal static T Field<T>(object o, string name)
+		{
+			for (var t = o.GetType(); t != null; t = t.BaseType)
+				if (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo f)
+					return (T)f.GetValue(o);
+			return default(T);
+		}
+
+		/// <summary>A conversation screen added as the game adds it, playing the given compiled story
+		/// (else the game's own), with fresh saves unless it resumes.</summary>
+		internal static ConversationScreen.ConversationScreen Conversation(string story = null, bool resume = false)
+		{
+			var g = Game;
+			if (!resume)
+				Fresh();
+			Step();
+			g.ScreenManager.RemoveAllScreens();
+			Step();
+			var screen = g.CreateConversationScreen();
+			g.ScreenManager.AddScreen(screen, true, false);
+			if (story != null)
+				screen.Story.LoadContent(story);
+			screen.Start();
+			return screen;
+		}
+
 		/// <summary>As a first start: the saves dropped, the first start's settings back (read again by
 		/// the game with its fonts), the music stopped and the screens restarted.</summary>
 		public static void Fresh()
