@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using EMMA.ConversationScreen;
 using Microsoft.Xna.Framework;
@@ -79,9 +78,6 @@ namespace EMMA.Tests
 			for (int i = 0; i < 1500 && !(bool)TestHost.Field<object>(intro, "canSkipToNext"); i++)
 			{
 				TestHost.Step(1, 20);
-				// The worker's texture loads wait on MonoGame's UI-thread queue, which DesktopGL's
-				// loop drains after each frame and TestHost.Step (for now) does not.
-				typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static).Invoke(null, null);
 				System.Threading.Thread.Sleep(20);
 			}
 			TestHost.Step(70);

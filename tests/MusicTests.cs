@@ -88,16 +88,10 @@ namespace EMMA.Tests
 			var screen = TestHost.Conversation(VocalStory);
 			var music = game.MusicManager;
 			var messages = F(screen, "messages");
-			GameElement last()
-			{
-				var days = (IDictionary<string, ConversationScreen.DayOfMessages>)F(messages, "byDay");
-				var id = (string)F(messages, "lastDayID");
-				return id != null && days.ContainsKey(id) ? days[id].LastMessage : null;
-			}
-			for (int i = 0; i < 100 && !(last() is ConversationScreen.VocalMessageReceived); i++)
+			for (int i = 0; i < 100 && !(TestHost.LastMessage(screen) is ConversationScreen.VocalMessageReceived); i++)
 				TestHost.Step(1, 500);
 			TestHost.Step(20, 100);
-			var bubble = last();
+			var bubble = TestHost.LastMessage(screen);
 			void tap(GameElement e) { TestHost.Tap(e.Bounds.Center.ToVector2()); TestHost.Step(); }
 
 			tap(bubble);

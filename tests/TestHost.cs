@@ -19,6 +19,7 @@ namespace EMMA.Tests
 		static TimeSpan total;
 		static readonly MethodInfo doUpdate = typeof(Game).GetMethod("DoUpdate", BindingFlags.NonPublic | BindingFlags.Instance);
 		static readonly MethodInfo doDraw = typeof(Game).GetMethod("DoDraw", BindingFlags.NonPublic | BindingFlags.Instance);
+		static readonly MethodInfo runQueued = typeof(Game).Assembly.GetType("Microsoft.Xna.Framework.Threading").GetMethod("Run", BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 		static object platform;
 		static MethodInfo pumpEvents;
 
@@ -62,6 +63,8 @@ namespace EMMA.Tests
 				pumpEvents.Invoke(platform, null);
 				doUpdate.Invoke(g, new object[] { time });
 				doDraw.Invoke(g, new object[] { time });
+				// As DesktopGL's loop does after each frame: the work worker threads queued for this one.
+				runQueued.Invoke(null, null);
 			}
 		}
 
@@ -81,6 +84,15 @@ namespace EMMA.Tests
 				if (t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance) is FieldInfo f)
 					return (T)f.GetValue(o);
 			return default(T);
+		}
+
+		/// <summary>The newest message shown by a conversation screen, or null before the first.</summary>
+		internal static GameElement LastMessage(ConversationScreen.ConversationScreen screen)
+		{
+			var messages = Field<object>(screen, "messages");
+			var days = Field<System.Collections.Generic.IDictionary<string, ConversationScreen.DayOfMessages>>(messages, "byDay");
+			var id = Field<string>(messages, "lastDayID");
+			return id != null && days.ContainsKey(id) ? days[id].LastMessage : null;
 		}
 
 		/// <summary>A conversation screen added as the game adds it, playing the given compiled story
