@@ -392,13 +392,14 @@ namespace EMMA.ConversationScreen
 
 		public void RemoveFromTop() {
 			GameElement toRemove = children[3];
-			// Takes the small margin when the next message is on the same side. This assumes at
-			// least two children after index 3; with only one, children[4] throws.
+			// Takes the small margin when the next message joins it (same side, under 5 minutes
+			// apart, as in Add). This assumes at least two children after index 3; with only one,
+			// children[4] throws.
 			bool hasShorterMargins = children.Count > 3 && children[3] is Message && children[4] is Message;
 			if(hasShorterMargins) {
 				Message firstMessage = children[3] as Message;
 				Message secondMessage = children[4] as Message;
-				hasShorterMargins = hasShorterMargins && firstMessage.MessageDirection == secondMessage.MessageDirection;
+				hasShorterMargins = hasShorterMargins && firstMessage.MessageDirection == secondMessage.MessageDirection && firstMessage.Time != null && Utils.TimeDifference(firstMessage.Time, secondMessage.Time) < 5;
 			}
 			Point translation =  new Point(0, -WithMargin(toRemove.Bounds.Height, hasShorterMargins));
 			children.Remove(toRemove);
@@ -416,7 +417,7 @@ namespace EMMA.ConversationScreen
 			if(hasShorterMargins) {
 				Message lastMessage = children[children.Count-1] as Message;
 				Message secondLastMessage = children[children.Count-2] as Message;
-				hasShorterMargins = hasShorterMargins && lastMessage.MessageDirection == secondLastMessage.MessageDirection;
+				hasShorterMargins = hasShorterMargins && lastMessage.MessageDirection == secondLastMessage.MessageDirection && secondLastMessage.Time != null && Utils.TimeDifference(secondLastMessage.Time, lastMessage.Time) < 5;
 			}
 			totalHeight -= WithMargin(toRemove.Bounds.Height, hasShorterMargins);
 			Resize(null, totalHeight);
