@@ -111,9 +111,11 @@ namespace EMMA.Tests
 			Assert.NotNull(F(end, "nour"));
 			Assert.NotNull(F(end, "map"));
 			tap((GameElement)F(end, "credits"));
-			bool credits = false;
-			game.ScreenManager.ForEachScreen(s => credits |= s is CreditsScreen.CreditsScreen);
-			Assert.True(credits);
+			CreditsScreen.CreditsScreen credits = null;
+			game.ScreenManager.ForEachScreen(s => credits ??= s as CreditsScreen.CreditsScreen);
+			Assert.NotNull(credits);
+			// The scrolling credits show above the restart button, on a portrait screen as on a phone.
+			Assert.InRange(TestHost.Field<Rectangle>(credits, "creditsViewport").Height, 1, game.Viewport.Height);
 		}
 
 		[Fact]

@@ -54,8 +54,10 @@ TEXTURES = {
     'pictos/credits_logos': ((900, 200), flat(GREY)), 'pictos/credits_inkLogo': ((320, 120), flat(GREY)),
     'pictos/credits_monogameLogo': ((912, 200), flat(GREY)),
     'intro/EvneVel': ((363, 160), flat(GREY)), 'intro/Logo_FIGS': ((384, 160), flat(GREY)),
-    'intro/arte_logo': ((480, 120), flat(GREY)), 'intro/Logo_Obnotra': ((640, 200), flat(GREY)),
-    'intro/CNC': ((400, 200), flat(GREY)), 'intro/03_ciel': (PORTRAIT, flat('#607d8b')),
+    # The intro's second card widens Logo_Obnotra and CNC to 3/4 of the screen: kept flat, so that the
+    # texts above them show with either font size.
+    'intro/arte_logo': ((480, 120), flat(GREY)), 'intro/Logo_Obnotra': ((640, 120), flat(GREY)),
+    'intro/CNC': ((720, 100), flat(GREY)), 'intro/03_ciel': (PORTRAIT, flat('#607d8b')),
     'intro/02_forteresse': (PORTRAIT, flat('#546e7a')), 'intro/01_ruines': ((1080, 2414), flat('#455a64')),
     'intro/ecran_titre': (PORTRAIT, flat('#546e7a')), 'selfies/fg/nour': (PORTRAIT, silhouette),
 }

@@ -4,7 +4,9 @@
 // TouchPanel (here from the mouse). It also lets the host play the phone each frame: the main
 // thread's queue, the window's focus as the activity's lifecycle, the arrow keys as the orientation
 // sensor, Escape as the back key (a virtual SDL game controller whose Back button MonoGame reads as
-// GamePad Back, as it reports Android's back key), due alarms.
+// GamePad Back, as it reports Android's back key), due alarms. A Portrait game gets a portrait back
+// buffer (its short side across), as on a phone; it shows in a window, not full screen, since under
+// Xvfb with no window manager a full-screen window keeps its first (landscape) size.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -61,6 +63,12 @@ namespace Microsoft.Xna.Framework
 			Game = game;
 			RunRequested = false;
 			game.Services.AddService(typeof(View), new View());
+			var graphics = (GraphicsDeviceManager)game.Services.GetService(typeof(IGraphicsDeviceManager));
+			if (graphics.SupportedOrientations == DisplayOrientation.Portrait)
+			{
+				(graphics.PreferredBackBufferWidth, graphics.PreferredBackBufferHeight) = (graphics.PreferredBackBufferHeight, graphics.PreferredBackBufferWidth);
+				graphics.IsFullScreen = false;
+			}
 			game.Components.Add(new Phone(game));
 			// A game controller (type 1) with the standard buttons; button 4 is Back.
 			if (pad == IntPtr.Zero)
