@@ -219,10 +219,12 @@ namespace EMMA
         protected override void Dispose(bool disposing)
         {
             // Content is unloaded before the base disposal, so subclasses releasing resources in
-            // UnloadContent also release them on disposal; the finalizer (disposing false) leaves
-            // it alone, as the game objects it would reach may already be gone.
-            if (disposing)
-                UnloadContent();
+            // UnloadContent also release them on disposal. The finalizer (disposing false) does
+            // neither, as MonoGame's base disposal unloads content too: the game objects that
+            // unloading reaches may already be gone, or belong to another screen.
+            if (!disposing)
+                return;
+            UnloadContent();
             base.Dispose(disposing);
         }
 

@@ -118,6 +118,35 @@ namespace EMMA.Tests
 			Assert.InRange(TestHost.Field<Rectangle>(credits, "creditsViewport").Height, 1, game.Viewport.Height);
 		}
 
+		/// <summary>A conversation playing the voice note, held only through a weak reference to its bubble
+		/// (in a method of its own, so that no local of the test keeps it alive).</summary>
+		static WeakReference voiceBubble()
+		{
+			var screen = TestHost.Conversation(VocalStory);
+			for (int i = 0; i < 100 && !(TestHost.LastMessage(screen) is ConversationScreen.VocalMessageReceived); i++)
+				TestHost.Step(1, 500);
+			TestHost.Step(20, 100); // its appearing animation, a game component, lets go of it
+			Assert.IsType<ConversationScreen.VocalMessageReceived>(TestHost.LastMessage(screen));
+			return new WeakReference(TestHost.LastMessage(screen));
+		}
+
+		[Fact]
+		public void ARestartAfterAVoiceNoteLeavesItsBubblesToTheCollectorAndTheIntroGoesOn()
+		{
+			var game = TestHost.Game;
+			var bubble = voiceBubble();
+			game.RestartStory(); // as the options and the credits call it
+			TestHost.Step(5);
+			// The finalizers run while the intro plays with no conversation screen.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
+			Assert.False(bubble.IsAlive);
+			TestHost.Step(5);
+			IntroScreen.IntroScreen intro = null;
+			game.ScreenManager.ForEachScreen(s => intro ??= s as IntroScreen.IntroScreen);
+			Assert.NotNull(intro);
+		}
+
 		[Fact]
 		public void TheEndMusicKeepsTheVoiceNote()
 		{

@@ -490,9 +490,11 @@ namespace EMMA.ConversationScreen
 
 		/// <summary>
 		/// Child disposal, including the snapshot texture, happens before UnloadContent and the
-		/// base disposal.
+		/// base disposal. The finalizer (disposing false) does none of them, as GameElement.
 		/// </summary>
 		protected override void Dispose (bool disposing) {
+			if(!disposing)
+				return;
 			disposeOfFlat();
 			foreach(GameElement child in children) {
 				child.Dispose();
