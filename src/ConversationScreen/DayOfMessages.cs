@@ -106,7 +106,7 @@ namespace EMMA.ConversationScreen
 		/// Add and Insert use this to keep at most MaxLoaded messages, dropping one from the
 		/// opposite end.
 		/// </summary>
-		bool shouldRemoveAMessage { get { return children.Count >= MaxLoaded+3; } }
+		bool shouldRemoveAMessage { get { return children.Count > MaxLoaded+3; } }
 
 		public DayOfMessages(Game game, MessageManager parent, string dayID, int yPos, int t = 0) : base(game, new Rectangle(0, yPos, 0, 0)) {
 			CanLoadTop = true;
@@ -413,10 +413,12 @@ namespace EMMA.ConversationScreen
 		public void RemoveFromBottom() {
 			GameElement toRemove = children[children.Count - 1];
 			children.Remove(toRemove);
-			bool hasShorterMargins = children.Count > 3 && children[children.Count-1] is Message && children[children.Count-2] is Message;
+			// The removed message's margin is the one Add gave it: small when it joined the
+			// message before it.
+			bool hasShorterMargins = children.Count > 3 && toRemove is Message && children[children.Count-1] is Message;
 			if(hasShorterMargins) {
-				Message lastMessage = children[children.Count-1] as Message;
-				Message secondLastMessage = children[children.Count-2] as Message;
+				Message lastMessage = toRemove as Message;
+				Message secondLastMessage = children[children.Count-1] as Message;
 				hasShorterMargins = hasShorterMargins && lastMessage.MessageDirection == secondLastMessage.MessageDirection && secondLastMessage.Time != null && Utils.TimeDifference(secondLastMessage.Time, lastMessage.Time) < 5;
 			}
 			totalHeight -= WithMargin(toRemove.Bounds.Height, hasShorterMargins);
@@ -474,6 +476,7 @@ namespace EMMA.ConversationScreen
 
 			// Conclude
 			batch.End();
+			batch.Dispose();
 			// Passing null sets the back buffer as the render target again, so later drawing
 			// reaches the screen and not the snapshot.
 			Game.GraphicsDevice.SetRenderTargets(null);
