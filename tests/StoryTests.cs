@@ -20,6 +20,9 @@ namespace EMMA.Tests
 
 		static string testStory([CallerFilePath] string source = "") => File.ReadAllText(Path.Combine(Path.GetDirectoryName(source), "data", "story.json"));
 
+		/// <summary>tests/data/emojis.ink: "word word word yes😊ok", then twelve emoji choices.</summary>
+		static string emojiStory([CallerFilePath] string source = "") => File.ReadAllText(Path.Combine(Path.GetDirectoryName(source), "data", "emojis.json"));
+
 		/// <summary>A conversation screen as the game adds it; with fresh saves unless resume.</summary>
 		static Conversation open(bool testStory, bool resume = false) => TestHost.Conversation(testStory ? StoryTests.testStory() : null, resume);
 
@@ -134,6 +137,35 @@ namespace EMMA.Tests
 			{
 				Configuration.Time = Configuration.SpeedType.Normal;
 			}
+		}
+
+		[Fact]
+		public void AnEmojiWrappedToTheNextLineWithItsWordIsDrawnOnThatLine()
+		{
+			var screen = TestHost.Conversation(emojiStory());
+			play(screen, () => screen.Story.State == StoryState.Waiting);
+			var text = TestHost.Field<ConversationScreen.TextMessage>(TestHost.LastMessage(screen), "messageType");
+			var emoji = TestHost.Field<System.Collections.Generic.IList<ConversationScreen.Emoji>>(text, "emojis").Single();
+			var font = TestHost.Field<Microsoft.Xna.Framework.Graphics.SpriteFont>(text, "font");
+			int lineHeight = (int)(font.MeasureString(" ").Y * TestHost.Field<float>(text, "scale"));
+
+			// "yes😊ok" does not fit after "word word word": the emoji is drawn on the second line,
+			// over its placeholder.
+			Assert.Equal("word word word\nyes", text.Text.Substring(0, emoji.CharPosition));
+			Assert.Equal(1, emoji.Location.Y / lineHeight);
+		}
+
+		[Fact]
+		public void TwelveEmojiChoicesAreLaidOutInRowsThatDoNotOverlap()
+		{
+			var screen = TestHost.Conversation(emojiStory());
+			play(screen, () => screen.Story.State == StoryState.Waiting);
+			var pane = TestHost.Field<GameElementContainer>(F<object>(screen, "footer"), "emojiChoices");
+			var choices = Enumerable.Range(0, 12).Select(i => pane.Get(i).Bounds).ToArray();
+
+			Assert.Null(pane.Get(12));
+			Assert.All(choices, c => Assert.True(pane.Bounds.Contains(c), c + " out of " + pane.Bounds));
+			Assert.All(choices, c => Assert.Single(choices, d => d.Intersects(c)));
 		}
 
 		[Fact]

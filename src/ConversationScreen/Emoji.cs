@@ -68,6 +68,8 @@ namespace EMMA.ConversationScreen
         private int emojiCode;
         private int charPosition;
 
+        public int CharPosition { get { return charPosition; } set { charPosition = value; } }
+
         public Emoji(Game game, int emoji, int charPosition, Point position, int height) : base(game, "emojis/emoji64", position, new Point(-1, height))
         {
             this.emojiCode = emoji;

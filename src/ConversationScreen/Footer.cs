@@ -252,12 +252,16 @@ namespace EMMA.ConversationScreen
         /// </summary>
         public override int VisibleHeight { get { return Math.Max(base.VisibleHeight - Footer.Height, 0); } }
         protected override int ClosedYPos { get { return base.ClosedYPos - Footer.Height; } }
+        // The running fade, cancelled by the next one so that a delayed fade-in cannot show a
+        // panel that was closed before it began.
+        private Animation fade;
         public FooterChoices(Game game) : base(game) { }
 
         public override void Open()
         {
             base.Open();
-            new Animation(
+            fade?.Cancel();
+            fade = new Animation(
                 Game,
                 delegate (float value, bool isdone)
                 {
@@ -272,7 +276,8 @@ namespace EMMA.ConversationScreen
             if (IsOpen)
             {
                 base.Close();
-                new Animation(
+                fade?.Cancel();
+                fade = new Animation(
                     Game,
                     delegate (float value, bool isdone)
                     {
@@ -371,8 +376,9 @@ namespace EMMA.ConversationScreen
             if (children.Count > 0)
             {
                 // onALine is learned when the second line starts, and is -1 before then. After
-                // that, the count modulo onALine gives how many emojis are on the last line.
-                childrenOnNewLine = onALine > 0 ? (children.Count % onALine) : children.Count;
+                // that, the last line holds the count modulo onALine, or a full onALine when the
+                // count is a multiple of it.
+                childrenOnNewLine = onALine > 0 ? ((children.Count - 1) % onALine + 1) : children.Count;
 
                 // Widths assume every emoji is as wide as the first one. Example: 2 existing
                 // emojis of 100 px with 80 px padding give a new line width of 3·100 + 2·80 = 460.

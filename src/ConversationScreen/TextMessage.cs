@@ -187,8 +187,22 @@ namespace EMMA.ConversationScreen
                     // we add the characters to the text to process : they should not dissapear, they are just being
                     // pushed to the next line
                     // We also delete the special " " we put at the beginning of the line for no reason
+                    int trimmed = text.Length + line.Length - separatingSpaceIndex;
                     text = (text.Insert(0, line.Substring(separatingSpaceIndex, line.Length - separatingSpaceIndex)))
                         .TrimStart(' ').TrimStart(Constants.NonBreakingSpace.ToCharArray());
+                    trimmed -= text.Length;
+
+                    // The emojis whose placeholders are pushed to the next line go with them, to
+                    // where their placeholders start there, one line return later in the text
+                    foreach (Emoji emoji in emojis)
+                    {
+                        int start = emoji.CharPosition - subEmoji.Length - separatingSpaceIndex - trimmed;
+                        if (start >= 0)
+                        {
+                            emoji.Move(new Point(padding.X + (int)measureStringWidthAtRatio(text.Substring(0, start)), padding.Y + (currentLine + 1) * lineHeight));
+                            emoji.CharPosition += 1 - trimmed;
+                        }
+                    }
 
                     // We add ou processed line to the final text along with a carriage return for the next one (if
                     // there is some text to be processed)
