@@ -1,3 +1,4 @@
+using System;
 using Microsoft.Xna.Framework;
 using Xunit;
 using EMMA.ConversationScreen;
@@ -62,6 +63,25 @@ namespace EMMA.Tests
 			TestHost.Step();
 			Assert.NotNull(fullScreen());
 			closeFullScreen();
+		}
+
+		[Fact]
+		public void APictureTappedBeforeItHasArrivedDownloadsOnceItArrives()
+		{
+			var screen = TestHost.Conversation(Story);
+			for (int i = 0; i < 100 && !(TestHost.LastMessage(screen) is PictureMessageReceived); i++)
+				TestHost.Step(1, 500);
+			// A second picture added as the story adds its messages, and tapped before any frame has
+			// taken the picture that the worker thread loads.
+			var bubble = (PictureMessageReceived)TestHost.Field<MessageManager>(screen, "messages").Add(1, "Nour = IMAGE salon", DateTime.Now);
+			bubble.Tapped();
+			for (int i = 0; i < 200 && fullScreen() == null; i++)
+			{
+				TestHost.Step();
+				System.Threading.Thread.Sleep(10);
+			}
+			Assert.True(bubble.IsLoaded);
+			Assert.NotNull(fullScreen());
 		}
 	}
 }

@@ -80,8 +80,9 @@ namespace EMMA.ConversationScreen
                     // We indicate it is being loaded
                     isLoaded = loading.Loading;
 
-                    // We go basically to the same loading process as a gameScreen
-                    loader.Start();
+                    // We go basically to the same loading process as a gameScreen. Before the
+                    // texture has arrived there is no bar yet: _loadTexture starts it then.
+                    loader?.Start();
                 }
                 else
                 {
@@ -148,7 +149,7 @@ namespace EMMA.ConversationScreen
 
             // The blur and the download controls are only built while nothing has been downloaded,
             // so a Loaded picture shows straight away.
-            if (isLoaded == loading.NotLoaded)
+            if (isLoaded != loading.Loaded)
             {
                 if (blurredPicture != null)
                     blurredPicture.Dispose();
@@ -160,6 +161,8 @@ namespace EMMA.ConversationScreen
                     20,
                     Color.DarkGray,
                     Color.White);
+                if (isLoaded == loading.Loading)
+                    loader.Start();
 
                 // We create a download icon
                 downloadIcon = new PictureGameElement(parent.Game, "pictos/photo_download",
