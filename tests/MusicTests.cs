@@ -103,6 +103,15 @@ namespace EMMA.Tests
 			tap(bubble);
 			Assert.True(music.VocalIsPlaying);
 			Assert.True(music.VocalPosition >= paused);
+			// The options opened over the conversation pause it; closed, it plays on.
+			TestHost.Step();
+			var options = new OptionsScreen.OptionsScreen();
+			game.ScreenManager.AddScreen(options, true, true);
+			TestHost.Step();
+			Assert.False(music.VocalIsPlaying);
+			game.ScreenManager.RemoveScreen(options);
+			TestHost.Step(2);
+			Assert.True(music.VocalIsPlaying);
 
 			music.VocalPlayer.SeekTo(music.VocalDuration);
 			TestHost.Step(140, 100);
