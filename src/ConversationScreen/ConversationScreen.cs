@@ -112,8 +112,8 @@ namespace EMMA.ConversationScreen
 
                // The ink story file is chosen by the current language code. A missing file is
                // swallowed by the catch below, which leaves the previous story loaded.
-               StreamReader reader = new StreamReader(TitleContainer.OpenStream("Content/ink/prototype-" + Configuration.CurrentLanguage + ".json"));
-                Story.LoadContent(reader.ReadToEnd());
+               using (StreamReader reader = new StreamReader(TitleContainer.OpenStream("Content/ink/prototype-" + Configuration.CurrentLanguage + ".json")))
+                    Story.LoadContent(reader.ReadToEnd());
 
                 if (callCatchUpLanguageOnStory)
                 {
@@ -195,9 +195,7 @@ namespace EMMA.ConversationScreen
             }
             else
             {
-                // Only the milliseconds component of the elapsed time is subtracted, so a frame of
-                // one second or longer contributes less than its real duration.
-                pauseFor -= gameTime.ElapsedGameTime.Milliseconds;
+                pauseFor -= gameTime.ElapsedGameTime.TotalMilliseconds;
             }
 
             // Due callbacks are collected first and removed after the loop, because removing from
@@ -205,7 +203,7 @@ namespace EMMA.ConversationScreen
             IList<Pair<int, VoidVoidDeletage>> toDelete = new List<Pair<int, VoidVoidDeletage>>();
             foreach (Pair<int, VoidVoidDeletage> pair in callInMs)
             {
-                pair.Item1 = pair.Item1 - gameTime.ElapsedGameTime.Milliseconds;
+                pair.Item1 = pair.Item1 - (int)gameTime.ElapsedGameTime.TotalMilliseconds;
 
                 if (pair.Item1 <= 0)
                 {

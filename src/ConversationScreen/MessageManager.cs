@@ -503,7 +503,7 @@ namespace EMMA.ConversationScreen
 
 		public void OpenLastDayAndScrollToBottom(bool instant = false)
 		{
-			if(lastDayID != null && currentDay != null && lastDayID != currentDay.DayID) {
+			if(lastDayID != null && (currentDay == null || lastDayID != currentDay.DayID)) {
 				foreach(var day in byDay.Values) {
 					day.Empty();
 				}
