@@ -67,5 +67,32 @@ namespace EMMA.Tests
 			TestHost.Step(150);
 			Assert.Equal((3, 13, 11, open), (((Message)day.FirstMessage).Id, ((Message)day.LastMessage).Id, day.N, day.Bounds.Height));
 		}
+
+		[Fact]
+		public void FoldingAndOpeningTheDayLeavesMajdsLineWaitingInTheSender()
+		{
+			var screen = TestHost.Conversation(story());
+			var sender = TestHost.Field<TextMessageToSend>(screen, "sender");
+			for (int i = 0; i < 1000 && !sender.HasText; i++)
+			{
+				if (screen.Story.State == StoryState.Waiting && screen.Story.Story.currentChoices.Count > 0)
+					TestHost.Game.Choose();
+				TestHost.Step(1, 500);
+			}
+			var messages = TestHost.Field<MessageManager>(screen, "messages");
+			var day = TestHost.Field<IDictionary<string, DayOfMessages>>(messages, "byDay")["0304"];
+
+			TestHost.Tap(day.Day.Bounds.Center.ToVector2());
+			TestHost.Step(150);
+			Assert.Equal(0, day.N);
+			TestHost.Tap(day.Day.Bounds.Center.ToVector2());
+			TestHost.Step(150);
+			Assert.Equal(3, day.N);
+			// "Good night" still waits to be sent, and a tap sends it.
+			Assert.True(sender.HasText);
+			TestHost.Tap(sender.Bounds.Center.ToVector2());
+			TestHost.Step(20, 100);
+			Assert.Equal("Majd = Good night", Database.GetDB().GetMessagesForDay("0304")[3]["Content"]);
+		}
 	}
 }

@@ -290,7 +290,10 @@ namespace EMMA.ConversationScreen
 			}
 
 			y += RemoveTypebox();
-			y += parentScreen.SetTextInSender(null);
+			// A day loaded again from the database leaves the sender alone: Majd's line may wait
+			// there.
+			if (animate)
+				y += parentScreen.SetTextInSender(null);
 
 			RemoveStatusSeparator();
 
