@@ -102,9 +102,9 @@ namespace EMMA.CreditsScreen
             credits = new RenderTarget2D[(int)Math.Ceiling(creditsHeight / 2048f)];
             for (int i = 0; i < credits.Length; ++i)
             {
-                // The last strip is creditsHeight % 2048 tall. When the height is an exact
-                // multiple of 2048, this comes out as zero.
-                int lines = i == credits.Length - 1 ? creditsHeight % 2048 : 2048;
+                // The last strip holds the rows left after the full strips: 2048 of them when the
+                // height is an exact multiple of 2048.
+                int lines = i == credits.Length - 1 ? creditsHeight - i * 2048 : 2048;
                 credits[i] = new RenderTarget2D(Manager.Game.GraphicsDevice, creditsElem.Bounds.Width, lines);
 
                 Manager.Game.GraphicsDevice.SetRenderTarget(credits[i]);
@@ -201,11 +201,11 @@ namespace EMMA.CreditsScreen
                 Rectangle viewport = _creditsViewport;
 
                 // Any part of a strip above the top of the viewport is cut from both the source
-                // and the destination, so nothing covers the header. Only the top edge is clipped,
-                // and the lower edge is not.
+                // and the destination, so nothing covers the header; a strip wholly above is cut
+                // to nothing. Only the top edge is clipped, and the lower edge is not.
                 if(_creditsViewport.Y < creditsViewport.Y)
                 {
-                    int cut = Math.Abs(_creditsViewport.Y - creditsViewport.Y);
+                    int cut = Math.Min(Math.Abs(_creditsViewport.Y - creditsViewport.Y), src.Height);
                     src.Y = cut;
                     src.Height -= cut;
 
