@@ -111,7 +111,7 @@ namespace EMMA.CreditsScreen
                     // entries are drawn as plain text.
                     Add(_lastElement = new CenteredWrappedTextGameElement(Game, Constants.Get(titles[i]),
                         new Point(0, position.Y), bounds.Width, Color.White,
-                        null, (Game as TheGame).Fonts["Credits-Bold"]), Configuration.GetFontSize("credits"));
+                        null, (Game as TheGame).Fonts["Credits-Bold"], Configuration.GetFontSize("credits")));
                     _lastElement.Initialize();
                     position.Y += _lastElement.Bounds.Height;
                 }
