@@ -66,7 +66,7 @@ namespace EMMA.OptionsScreen
 		{
 			base.Update(gameTime, translation);
 
-			for (short i = 0; i < masks.Length; i++)
+			for (short i = 0; masks != null && i < masks.Length; i++)
 			{
 				ref var maskRect = ref masks[i];
 
@@ -78,7 +78,7 @@ namespace EMMA.OptionsScreen
 
 		public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
 		{
-			if (Game is TheGame)
+			if (Game is TheGame && mask != null)
 			{
 				TheGame game = Game as TheGame;
 
