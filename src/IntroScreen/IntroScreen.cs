@@ -231,8 +231,10 @@ namespace EMMA.IntroScreen
 				{
 					nextScreen.Initialize(Manager);
 					nextScreen.LoadContent();
-					skipButton = new SkipButton(Manager.Game);
-					skipButton.Initialize();
+					// Published only once initialized, as Draw reads it on the UI thread.
+					var button = new SkipButton(Manager.Game);
+					button.Initialize();
+					skipButton = button;
 
 					canSkip = true;
 					canSkipToNext = true;
@@ -292,7 +294,7 @@ namespace EMMA.IntroScreen
 			{
 				// The file name joins part id and language, e.g. part 2 in "fr" gives
 				// Content/ink/intro2-fr.json; a missing file leaves that part with no messages.
-				var tr = new StreamReader(TitleContainer.OpenStream(string.Format("Content/ink/intro{0}-{1}.json", id, Configuration.CurrentLanguage)));
+				using var tr = new StreamReader(TitleContainer.OpenStream(string.Format("Content/ink/intro{0}-{1}.json", id, Configuration.CurrentLanguage)));
 				story.LoadContent(tr.ReadToEnd());
 				story.Start();
 			}
