@@ -85,7 +85,8 @@ namespace EMMA.SplashScreen {
 		}
 
 		public override void UnloadContent () {
-
+			if (fade != null)
+				fade.Dispose ();
 		}
 
 		public override void Draw (GameTime gameTime) {
@@ -147,9 +148,11 @@ namespace EMMA.SplashScreen {
 			nextScreen.Initialize (Manager);
 			nextScreen.LoadContent ();
 			// Creating the skip button and setting canSkip last means taps are ignored until the
-			// next screen has finished loading.
-			skip = new SkipButton(Manager.Game);
-			skip.Initialize ();
+			// next screen has finished loading. The button is published only once initialized,
+			// as Draw reads it on the game thread.
+			var button = new SkipButton(Manager.Game);
+			button.Initialize ();
+			skip = button;
 			canSkip = true;
 		}
 
@@ -157,8 +160,9 @@ namespace EMMA.SplashScreen {
 			int fontSize = Configuration.GetFontSize ("header.name");
 			float fontScale = Utils.GetFontScale (fontSize);
 			int size = (int)(game.Viewport.Width / fontScale * .9f);
-			expansionText = new CenteredWrappedTextGameElement (game, Constants.Get(accessError ? "android-expansion-access" : "android-expansion"), new Point ((game.Viewport.Width - size) / 2, (int)(game.Viewport.Height * .3f)), size, Color.White, font: game.Fonts["Regular"], fontSize: fontSize);
-			expansionText.Initialize ();
+			var text = new CenteredWrappedTextGameElement (game, Constants.Get(accessError ? "android-expansion-access" : "android-expansion"), new Point ((game.Viewport.Width - size) / 2, (int)(game.Viewport.Height * .3f)), size, Color.White, font: game.Fonts["Regular"], fontSize: fontSize);
+			text.Initialize ();
+			expansionText = text;
 		}
 
 		void fadeAndExit () {
