@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using EMMA.Droid;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace EMMA.Tests
@@ -94,6 +95,27 @@ namespace EMMA.Tests
 			Assert.NotEmpty(Database.GetDB().GetPaths());
 			tap(options, Constants.Get("options-restart-confirm"));
 			Assert.Empty(Database.GetDB().GetPaths());
+		}
+
+		/// <summary>Whether these rows of a prerendered credits strip hold any drawn pixel.</summary>
+		static bool drawn(RenderTarget2D strip, int top, int rows)
+		{
+			var pixels = new Color[strip.Width * rows];
+			strip.GetData(0, new Rectangle(0, top, strip.Width, rows), pixels, 0, pixels.Length);
+			return pixels.Any(p => p.A > 0);
+		}
+
+		[Fact]
+		public void TheCreditsArePrerenderedFromTheirFirstTitleToTheirClosingLine()
+		{
+			var options = open();
+			tap(options, Constants.Get("options-credits"));
+			CreditsScreen.CreditsScreen credits = null;
+			TestHost.Game.ScreenManager.ForEachScreen(s => credits ??= s as CreditsScreen.CreditsScreen);
+			var strips = TestHost.Field<RenderTarget2D[]>(credits, "credits");
+			Assert.True(drawn(strips[0], 0, 20));
+			// The closing line, which shows in the middle of the scroll area once the scroll stops.
+			Assert.True(drawn(strips[strips.Length - 1], strips[strips.Length - 1].Height - 20, 20));
 		}
 	}
 }

@@ -92,7 +92,7 @@ namespace EMMA.CreditsScreen
             SpriteBatch tmpSpriteBatch = new SpriteBatch(Manager.Game.GraphicsDevice);
 
             Point location = creditsElem.Location;
-            Point _p = location;
+            Point _p = Point.Zero;
             // The credits are drawn one strip at a time. Before each strip the element is shifted
             // up by the height already rendered, so the next 2048 rows fall at the top of the
             // target.
@@ -192,8 +192,9 @@ namespace EMMA.CreditsScreen
             Manager.SpriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend);
 
             Rectangle _creditsViewport = creditsViewport;
-            // The strips are laid out top to bottom, starting from the negated scroll offset.
-            _creditsViewport.Y = -creditsSource.Y;
+            // The strips are laid out top to bottom, starting from the viewport top less the
+            // scroll offset.
+            _creditsViewport.Y -= creditsSource.Y;
 
             for (int i = 0; i < credits.Length; ++i)
             {
