@@ -63,5 +63,23 @@ namespace EMMA.Tests
 			var day = Database.GetDB().GetMessagesForDay(Utils.DayID(Database.GetDB().GetCurrentDate()));
 			Assert.Equal("Majd = IMAGE salon-majd", day.Last()["Content"]);
 		}
+
+		[Fact]
+		public void TurningAFewDegreesAcrossSouthTurnsTheViewfinderSlightly()
+		{
+			var game = TestHost.Game;
+			var camera = new CameraScreen.CameraScreen("salon-majd");
+			game.ScreenManager.AddScreen(camera, true, true);
+			TestHost.Step();
+			// The phone's first reading at 178 degrees, then 4 degrees to the right, past 180.
+			var sensors = (SensorManager)Android.App.Application.Context.GetSystemService(Android.Content.Context.SensorService);
+			sensors.Turn(178 - TestHost.Field<float>(sensors, "azimuth"));
+			sensors.Turn(4);
+			TestHost.Step();
+			float rotation = TestHost.Field<CameraScreen.CameraComposition>(camera, "composition").Rotation;
+			camera.Close();
+			TestHost.Step();
+			Assert.Equal(2f, rotation, 3);
+		}
 	}
 }

@@ -56,8 +56,9 @@ namespace EMMA.Droid
 					baseRotation = newRotation;
 				}
 					
-				// Halved offset from the start, e.g. base 10 and now 50 gives 20.
-				rotation = (newRotation - baseRotation) / 2;
+				// The offset from the start, wrapped to -180..180, then halved, e.g. base 10 and now
+				// 50 gives 20, base 178 and now -178 gives 2.
+				rotation = ((newRotation - baseRotation + 540) % 360 - 180) / 2;
 
 			}
         }
