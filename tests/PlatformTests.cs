@@ -63,6 +63,18 @@ namespace EMMA.Tests
 		}
 
 		[Fact]
+		public void SigningOutThenInAgainReconnectsToPlayGames()
+		{
+			var game = TestHost.Game;
+			var activity = (MainActivity)Game.Activity;
+			activity.SignOut();
+			Assert.True(MainActivity.SignedOut);
+			activity.SignIn();
+			Assert.False(MainActivity.SignedOut);
+			Assert.True(MainActivity.GoogleApi.IsConnected);
+		}
+
+		[Fact]
 		public void BackSendsTheTaskToTheBackground()
 		{
 			TestHost.Fresh();

@@ -288,9 +288,6 @@ namespace EMMA.Droid
 				GamesClass.SignOut (GoogleApi);
 
 				Stop ();
-
-				GoogleApi.Dispose ();
-				GoogleApi = null;
 			}
 		}
 
