@@ -383,7 +383,10 @@ namespace EMMA.Droid
 					connection = DownloaderClientMarshaller.CreateStub(this, typeof(SampleDownloaderService));
 				}
 				else
+				{
+					obbDownloadProgressDialog.Dismiss();
                     OBB_Data_Ready();
+				}
 			}
 			else
                 OBB_Data_Ready();
