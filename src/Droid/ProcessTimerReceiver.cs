@@ -21,8 +21,9 @@ namespace EMMA.Droid
 			Regex reg = new Regex(@"^(IMAGE|PICTURE)\s+(.*(@.*)?)");
             
 			Intent targetIntent = new Intent(context, typeof(MainActivity));
-			// Tapping the notification reopens MainActivity.
-			PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, targetIntent, PendingIntentFlags.OneShot);
+			// Tapping the notification reopens MainActivity; all notifications share this pending
+			// intent, which stays valid after a tap.
+			PendingIntent pendingIntent = PendingIntent.GetActivity(context, 0, targetIntent, PendingIntentFlags.UpdateCurrent);
 
 			Notification.Builder builder = new Notification.Builder(context);
 			builder.SetContentIntent(pendingIntent);
