@@ -67,7 +67,7 @@ namespace EMMA.Droid
 				{
 					using (StreamReader sr = new StreamReader(
 						context.Assets.Open(
-							System.IO.Path.Combine("Content", "selfies", string.Format("{0}.png", m))
+							System.IO.Path.Combine("Content", "selfies", string.Format("{0}.png", m.Groups[2].Value))
 						)))
 						style.BigPicture(global::Android.Graphics.BitmapFactory.DecodeStream (sr.BaseStream));
 					builder.SetStyle(style);
