@@ -388,8 +388,8 @@ namespace EMMA
         }
 
         /// <summary>
-        /// The texture is already given, so the null name passed on stops LoadContent from loading
-        /// anything; the name is filled in afterwards.
+        /// The texture is already given, so LoadContent, which loads only while no texture is set,
+        /// keeps it; the name is filled in afterwards.
         /// </summary>
         public PictureGameElement(Game game, Texture2D texture, Point position, Point? size, Vector2? anchor = null) : this(game, (string)null, position, size, anchor)
         {
@@ -405,7 +405,7 @@ namespace EMMA
         protected override void LoadContent()
         {
             base.LoadContent();
-            if(textureName != null)
+            if(textureName != null && texture == null)
                 this.texture = Game.Content.Load<Texture2D>(textureName);
 
             this.source = getSource();
@@ -504,8 +504,8 @@ namespace EMMA
             this.currentFrame = 0;
             this.definitions = new Dictionary<string, Tuple<int,int>[]>();
             this.paused = true;
-            // By default the animation loops: the end callback only rewinds to frame 0.
-            this.defaultCallback = x => x.currentFrame = 0;
+            // By default the animation loops: the end callback rewinds to frame 0 and shows it.
+            this.defaultCallback = x => { x.currentFrame = 0; x.source = x.frames[x.definitions[x.currentAnimation][0].Item1]; };
             this.callback = defaultCallback;
         }
 
@@ -556,6 +556,14 @@ namespace EMMA
             SetCurrentAnimation(name, defaultCallback);
         }
 
+        /// <summary>
+        /// One frame, not the whole sheet, so that the base LoadContent sizes the element from it.
+        /// </summary>
+        protected override Rectangle getSource()
+        {
+            return new Rectangle(0, 0, frameSize.X < 0 ? texture.Bounds.Width / (-frameSize.X) : frameSize.X, frameSize.Y < 0 ? texture.Bounds.Height / (-frameSize.Y) : frameSize.Y);
+        }
+
         protected override void LoadContent()
         {
             base.LoadContent();
@@ -591,7 +599,7 @@ namespace EMMA
         {
             if (!paused)
             {
-                this.timer += gameTime.ElapsedGameTime.Milliseconds;
+                this.timer += gameTime.ElapsedGameTime.TotalMilliseconds;
                 if (this.timer >= this.definitions[this.currentAnimation][this.currentFrame].Item2)
                 {
                     // The timer goes back to zero instead of carrying the surplus, so frames can

@@ -169,6 +169,24 @@ namespace EMMA.Tests
 		}
 
 		[Fact]
+		public void TypingIndicatorLoopsBackToItsFirstFrame()
+		{
+			var screen = open(true);
+			var typebox = TestHost.Field<ConversationScreen.Typebox>(F<object>(screen, "messages"), "typebox");
+			var animation = TestHost.Field<AnimatedPictureGameElement>(TestHost.Field<object>(typebox, "messageType"), "typeboxAnimation");
+			for (int i = 0; i < 2000 && !typebox.Active; i++)
+				TestHost.Step();
+			// The loop's 24 frames, 33 ms each, then its first frame again.
+			for (int i = 0; i < 200 && TestHost.Field<int>(animation, "currentFrame") != 23; i++)
+				TestHost.Step();
+			for (int i = 0; i < 10 && TestHost.Field<int>(animation, "currentFrame") == 23; i++)
+				TestHost.Step();
+			Assert.True(typebox.Active);
+			Assert.Equal(0, TestHost.Field<int>(animation, "currentFrame"));
+			Assert.Equal(TestHost.Field<Rectangle[]>(animation, "frames")[0], TestHost.Field<Rectangle>(animation, "source"));
+		}
+
+		[Fact]
 		public void ReplyPendingAtTheSaveIsResumedAsMajdsReply()
 		{
 			var screen = open(true);
