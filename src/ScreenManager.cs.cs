@@ -103,6 +103,11 @@ namespace EMMA
 			{
 				screen.LoadContent();
 			});
+			// Screens added before Initialize are still waiting for the next Update to be listed.
+			foreach (Tuple<Screen, Screen> data in screensToAdd)
+			{
+				data.Item1.LoadContent();
+			}
 		}
 		protected override void UnloadContent()
 		{
@@ -272,16 +277,15 @@ namespace EMMA
 				{
 					if (screenStack.Count > 0)
 					{
-						// The first pop removes this screen's own entry; the second gives the
-						// previous paused-only screen. That screen is popped rather than peeked,
-						// so removing it later clears the rest.
+						// The pop removes this screen's own entry; the peek below gives the
+						// previous paused-only screen, whose entry stays for its own removal.
 						screenStack.Pop();
 					}
 					while (screenStack.Count > 0 && !screens.Contains(screenStack.Peek()))
 						screenStack.Pop();
 					if (screenStack.Count > 0)
 					{
-						onlyUpdateThis = screenStack.Pop();
+						onlyUpdateThis = screenStack.Peek();
 					}
 					else
 					{
