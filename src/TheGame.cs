@@ -36,7 +36,7 @@ namespace EMMA
 		 * Usefull when we need to execute actions in
 		 * the main thread, such as display a view
 		 */
-		Queue<System.Action> actionQueue;
+		System.Collections.Concurrent.ConcurrentQueue<System.Action> actionQueue;
 		
 		private MusicManager musicManager;
 		
@@ -86,7 +86,7 @@ namespace EMMA
 		#region Initialization
 		public TheGame()
 		{
-			actionQueue = new Queue<System.Action>();
+			actionQueue = new System.Collections.Concurrent.ConcurrentQueue<System.Action>();
 			musicManager = new MusicManager(this);
 			Fonts = new Dictionary<string, SpriteFont>();
 			graphics = new GraphicsDeviceManager(this)
@@ -446,8 +446,8 @@ namespace EMMA
 		protected override void Update(GameTime gameTime)
 		{
 			// Actions queued while draining also run in the same frame.
-			while (actionQueue.Count > 0)
-				actionQueue.Dequeue()();
+			while (actionQueue.TryDequeue(out System.Action action))
+				action();
 			
 			base.Update(gameTime);
 		}
