@@ -8,7 +8,6 @@ using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using System.Threading;
 using EMMA.CameraScreen;
 
 using MediaPlayer = Android.Media.MediaPlayer;
@@ -222,14 +221,10 @@ namespace EMMA {
 			// exactly one '-' come from the camera composition database.
 			if (pictureName.Split ('-').Length != 2) {
 				// With a callback, returns the plain placeholder at once and delivers the real
-				// texture later from a background thread. That recursive call passes no callback,
-				// so it loads synchronously there.
+				// texture at the next Update, loaded on the game thread, as the content manager is
+				// not thread-safe. That recursive call passes no callback, so it loads there.
 				if (inBackground != null) {
-					new Thread (() => {
-						inBackground (GetPicture (game, pictureName));
-					}) {
-						Priority = ThreadPriority.Normal
-					}.Start ();
+					((TheGame)game).QueueAction (() => inBackground (GetPicture (game, pictureName)));
 					return Configuration.PlainColor;
 				}
 				try {
