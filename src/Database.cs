@@ -311,10 +311,9 @@ namespace EMMA
 
             if (saves != null)
             {
-                // Entries with id 0 are skipped, and the last match is taken; the location is
-                // found by a text search in the serialized content, so "location":1 also matches
-                // "location":12.
-                var save = saves.LastOrDefault(_sv => (int)_sv["id"] != 0 && ((string)_sv["ctnt"]).Contains($"\"location\":{locationID}"));
+                // Entries with id 0 are skipped, and the last match is taken; the location is the
+                // ink variable "location" read from the saved story state.
+                var save = saves.LastOrDefault(_sv => (int)_sv["id"] != 0 && (int?)JObject.Parse((string)_sv["ctnt"])["variablesState"]?["location"] == locationID);
 
                 if (save != null)
                 {

@@ -8,6 +8,9 @@ namespace EMMA.Tests
 {
 	public class MapTests
 	{
+		// inkjs-compiled: VAR location = 1 / Nour = Here / ~ location = 12 / Nour = There
+		const string TwoPlaces = "{\"inkVersion\":21,\"root\":[[\"^Nour = Here\",\"\\n\",\"ev\",12,\"/ev\",{\"VAR=\":\"location\",\"re\":true},\"^Nour = There\",\"\\n\",\"end\",[\"done\",{\"#n\":\"g-0\"}],null],\"done\",{\"global decl\":[\"ev\",1,{\"VAR=\":\"location\"},\"/ev\",\"end\",null]}],\"listDefs\":{}}";
+
 		[Fact]
 		public void LaysOutThePlacesAndPathsStoredByTheStory()
 		{
@@ -31,6 +34,19 @@ namespace EMMA.Tests
 			TestHost.Tap(map.Places[places[1]]);
 			TestHost.Step(2);
 			Assert.Single((System.Collections.IList)typeof(MapScreen.MapScreen).GetField("selfies", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(map));
+		}
+
+		[Fact]
+		public void RestartFromAPlaceTakesItsOwnCheckpointNotThatOfAPlaceWhoseIDItBegins()
+		{
+			var screen = TestHost.Conversation(TwoPlaces);
+			for (int i = 0; i < 200 && !screen.Story.ReachedTheEnd(); i++)
+				TestHost.Step(1, 500);
+			Assert.Equal(12, screen.Story.MapLocation);
+
+			TestHost.Game.RestartFrom(1);
+			TestHost.Step(2);
+			Assert.Equal(1, TestHost.Game.ConversationScreen.Story.MapLocation);
 		}
 	}
 }
