@@ -48,8 +48,7 @@ namespace EMMA
 					stop();
 					break;
 				case OpCode.EVOLVE:
-					evolve();
-					break;
+					return evolve();
 				case OpCode.PAUSE:
 					pause();
 					break;

@@ -169,5 +169,20 @@ namespace EMMA.Tests
 			music.VocalPlayer.Start();
 			Assert.True(music.VocalIsPlaying);
 		}
+
+		[Fact]
+		public void ATrackStartedWhileTheLastOneFadesOutPlaysOnAndItsEvolveGivesItsDuration()
+		{
+			var music = quietGame();
+			var players = (MediaPlayer[])F(music, "players");
+			music.Change(5);
+			music.Change((int)MusicManager.OpCode.STOP);
+			TestHost.Step(30, 100);
+			music.Change(5); // 3 s into the last one's 6 s fade-out
+			TestHost.Step(61, 100);
+			Assert.True(players[0]?.IsPlaying);
+			Assert.Equal(1f, Volume(players[0]));
+			Assert.InRange(music.Change((int)MusicManager.OpCode.EVOLVE), 5000, int.MaxValue); // boucle5_v2.mp3
+		}
 	}
 }
