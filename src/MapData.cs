@@ -102,7 +102,7 @@ namespace EMMA
 		}
 		public static void Unload()
 		{
-			MapData.instance.dispose();
+			MapData.instance?.dispose();
 			MapData.instance = null;
 		}
 

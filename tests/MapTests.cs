@@ -48,5 +48,13 @@ namespace EMMA.Tests
 			TestHost.Step(2);
 			Assert.Equal(1, TestHost.Game.ConversationScreen.Story.MapLocation);
 		}
+
+		[Fact]
+		public void UnloadingTheMapDataTwiceLeavesItToLoadAgain()
+		{
+			MapData.Unload();
+			MapData.Unload();
+			Assert.NotEmpty(MapData.GetAllPOIFor(1));
+		}
 	}
 }
