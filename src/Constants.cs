@@ -26,7 +26,9 @@ namespace EMMA
 			{
 				// A missing language file is swallowed below, which leaves that language with no
 				// entries. Any later Get for it then throws KeyNotFoundException.
-				JsonValue json = JsonValue.Load(new StreamReader(TitleContainer.OpenStream("Content/constants/constants-" + language + ".json")));
+				JsonValue json;
+				using (var reader = new StreamReader(TitleContainer.OpenStream("Content/constants/constants-" + language + ".json")))
+					json = JsonValue.Load(reader);
 				this.constants[language] = new Dictionary<string, string>();
 				if (json.JsonType == JsonType.Object)
 				{

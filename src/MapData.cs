@@ -41,7 +41,9 @@ namespace EMMA
 
 			try
 			{
-				JsonValue json = JsonValue.Load(new StreamReader(TitleContainer.OpenStream("Content/constants/map.json")));
+				JsonValue json;
+				using (var reader = new StreamReader(TitleContainer.OpenStream("Content/constants/map.json")))
+					json = JsonValue.Load(reader);
 				if (json.JsonType == JsonType.Object)
 				{
 					if (json.ContainsKey("POI") && json["POI"].JsonType == JsonType.Object)
