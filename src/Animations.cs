@@ -28,7 +28,7 @@ namespace EMMA
         {
             if (!IsDone)
             {
-                this.elapsedTime += gameTime.ElapsedGameTime.Milliseconds;
+                this.elapsedTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
                 // A time of zero or less ends at once and jumps straight to the end value.
                 if (this.elapsedTime >= this.time || this.time <= 0f)
                 {
@@ -117,9 +117,8 @@ namespace EMMA
         {
             if (this.elapsedTime < this.delay)
             {
-                // The delay counts only whole milliseconds of each frame, and the frame that ends
-                // it is not given to the interpolator.
-                this.elapsedTime += gameTime.ElapsedGameTime.Milliseconds;
+                // The frame that ends the delay is not given to the interpolator.
+                this.elapsedTime += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
             }
             else
             {

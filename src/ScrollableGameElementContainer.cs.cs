@@ -54,7 +54,7 @@ namespace EMMA
 				}
 			}
 			// Velocity is in pixels per second; at 3000 px/s and 16 ms that is 48 px this frame.
-			this.translation.Y += (int)(velocity * (gameTime.ElapsedGameTime.Milliseconds / 1000f));
+			this.translation.Y += (int)(velocity * (float)gameTime.ElapsedGameTime.TotalSeconds);
 			clamp();
 			base.Update(gameTime, translation);
 		}
