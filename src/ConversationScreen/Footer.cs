@@ -1,443 +1,451 @@
-/**
- * This file contains all the logic and view handling of footer for the conversation screen
- **/
-
-using System;
-using System.Linq;
-using System.Resources;
-
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Input.Touch;
-using Android.Views;
+using System;
+using System.Linq;
+
+using EMMA.CameraScreen;
 
 namespace EMMA.ConversationScreen
 {
-    /**
-     * Class for the message container at the bottom of the conversation screen
-     * */
-    class ChoiceTextMessage : TextMessage
+    /// <summary>
+    /// Footer that sorts a turn's choices into three panes (text, emoji, picture); at most one pane
+    /// is open at a time and each button stays locked until a choice of its kind arrives.
+    /// </summary>
+    class Footer : FooterBaseChoices, IChoiceManager
     {
-        public ChoiceTextMessage(Message parent, string text, SpriteFont font = null)
-            : base(parent, text, font)
-        {
-            // Single-line choices are centred in a row of Footer.Height. Taller text uses 20 px
-            // (scaled) padding above and below, and the parent grows to fit it.
-            int messageHeight = (int)measureStringHeightAtRatio(this.text);
+        private FooterChoices textChoices;
+        private string pictureChoice;
+        private int pictureChoiceIdx;
+        private FooterChoices emojiChoices;
 
-            if (messageHeight <= Footer.Height)
+        private LockedOnOffPicture textButton;
+        private LockedOnOffPicture pictureButton;
+        private LockedOnOffPicture emojiButton;
+
+        private Rectangle textButtonZone;
+        private Rectangle pictureButtonZone;
+        private Rectangle emojiButtonZone;
+
+        private Rectangle[] maskDestination;
+        private Rectangle bottomMask;
+
+        private Animation pulseSelfieAnimation;
+
+        public static int Height = Configuration.ToRatio(160);
+        private static Color lockedColor = new Color(109, 109, 108);
+
+        /// <summary>
+        /// Grows by the taller of the two choice lists plus the bottom margin, so the space above
+        /// accounts for whichever list is larger.
+        /// </summary>
+        public override int VisibleHeight { get { return base.VisibleHeight + MathHelper.Max(textChoices.VisibleHeight, emojiChoices.VisibleHeight) + Footer.Margin.Y; } }
+        public static Point Margin = Configuration.ToRatio(new Point(46));
+
+        /// <summary>
+        /// Open position leaves Margin.Y free below the footer, the gap the bottom mask fills.
+        /// </summary>
+        protected override int OpenYPos { get { return (Game as TheGame).Viewport.Height - bounds.Height - Margin.Y; } }
+        public int? LastClickedChoiceID { get; private set; }
+
+        public override bool HasChoices { get { return this.textChoices.HasChoices || this.emojiChoices.HasChoices; } }
+
+        public Footer(Game game)
+            : base(game, new Rectangle(0, 0, 0, Footer.Height))
+        {
+            this.LastClickedChoiceID = null;
+
+            this.textChoices = new FooterTextChoices(Game);
+            this.emojiChoices = new FooterEmojiChoices(Game);
+        }
+
+        public override void Initialize()
+        {
+            base.Initialize();
+
+            var buttonMaskSizeRatio = new Point[] { 
+                Configuration.ToRatio(Configuration.MessageMasks[0].Bounds.Size),
+                Configuration.ToRatio(Configuration.MessageMasks[1].Bounds.Size)
+            };
+            // Four corner masks in order top-left, top-right, bottom-right, bottom-left; only
+            // index 2 uses mask 0, which matches the selection in Draw.
+            this.maskDestination = new Rectangle[]
             {
-                this.parent.Resize(y: Footer.Height);
-                // Example: a 60 px text in a 100 px row gives a 20 px top padding.
-                padding.Y = (this.parent.Bounds.Height - messageHeight) / 2;
-            }
-            else
-            {
-                padding.Y = Configuration.ToRatio(20);
-                this.parent.Resize(y: (messageHeight + padding.Y * 2));
-            }
+                new Rectangle(this.bounds.Location, buttonMaskSizeRatio[1]),
+                new Rectangle(this.bounds.Location + new Point(this.bounds.Width - buttonMaskSizeRatio[1].X, 0), buttonMaskSizeRatio[1]),
+                new Rectangle(this.bounds.Location + this.bounds.Size - buttonMaskSizeRatio[0], buttonMaskSizeRatio[0]),
+                new Rectangle(this.bounds.Location + new Point(0, this.bounds.Height - buttonMaskSizeRatio[1].Y), buttonMaskSizeRatio[1])
+            };
+
+            this.bottomMask = new Rectangle(this.bounds.Location + new Point(0, this.bounds.Height),
+                new Point(this.bounds.Width, Footer.Margin.Y));
+
+            this.textChoices.Initialize();
+            this.emojiChoices.Initialize();
         }
-
-        public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
-        {
-            spriteBatch.DrawString(
-                font,
-                text,
-                (parent.Bounds.Location + padding).ToVector2(),
-                parent.ForegroundColor * parent.Alpha,
-                0,
-                Vector2.Zero,
-                scale,
-                SpriteEffects.None,
-                1);
-
-            foreach (Emoji emoji in emojis)
-            {
-                emoji.Draw(gameTime, spriteBatch);
-            }
-        }
-    }
-
-    class ChoiceDirection : MessageDirection
-    {
-        private Color foregroundColor, backgroundColor;
-        public override Color ForegroundColor { get { return foregroundColor; } }
-        public override Color BackgroundColor { get { return backgroundColor; } }
-        /// <summary>
-        /// Choice bubbles have zero appearance time, so they show without an entry animation.
-        /// </summary>
-        public override float Appearance { get { return 0f; } }
-        public override float AppearanceDone { get { return 0f; } }
-
-        public ChoiceDirection(Message parent, int yPos)
-            : base(parent, new Point(0, yPos))
-        {
-            Unselect();
-        }
-
-        public void Unselect()
-        {
-            foregroundColor = Color.White;
-            backgroundColor = Configuration.FooterGrey;
-        }
-
-        public void Select()
-        {
-            foregroundColor = Configuration.DarkGrey;
-            backgroundColor = Color.White;
-        }
-    }
-
-    class ChoiceMessage : Message, Choice
-    {
-        public static Point Margin = Configuration.ToRatio(new Point(68));
-        private int index;
-
-        public string Text { get { return (messageType as ChoiceTextMessage).Text; } }
-        public int GetIndex()
-        {
-            return index;
-        }
-        public Rectangle GetBounds()
-        {
-            return Bounds;
-        }
-
-        public ChoiceMessage(Game game, int index, string text, int containerWidth, int yPos, SpriteFont font = null)
-            : base(game, containerWidth - Margin.X * 2)
-        {
-            this.index = index;
-            this.messageType = new ChoiceTextMessage(this, text, font);
-            this.messageDirection = new ChoiceDirection(this, yPos);
-
-            // The bubble is inset by Margin.X on the left, and its width was reduced by twice that
-            // margin.
-            location.X += Margin.X;
-            bounds = new Rectangle(new Point(Margin.X, 0), bounds.Size);
-        }
-
-        public void Select()
-        {
-            (messageDirection as ChoiceDirection).Select();
-        }
-
-        public void Unselect()
-        {
-            (messageDirection as ChoiceDirection).Unselect();
-        }
-    }
-
-    class EmojiChoice : Emoji, Choice
-    {
-        private int index;
-
-        public int GetIndex()
-        {
-            return index;
-        }
-        public Rectangle GetBounds()
-        {
-            return Bounds;
-        }
-
-        public EmojiChoice(Game game, int emoji, int index, Point position, int height)
-            : base(game, emoji, 0, position, height)
-        {
-            this.index = index;
-        }
-    }
-
-    abstract class FooterBaseChoices : GameElementContainer
-    {
-        private Animation openOrCloseAnimation;
-
-        public abstract void AddChoice(string choiceText, int index);
-        public abstract int? HandleInput(TouchManager touchManager);
-
-        public bool IsOpen { get { return VisibleHeight > 0; } }
-        /// <summary>
-        /// The container is fully open only once the animation has reached OpenYPos exactly.
-        /// </summary>
-        public bool IsFullyOpen { get { return IsOpen && bounds.Location.Y == OpenYPos; } }
-        public virtual int VisibleHeight { get { return (Game as TheGame).Viewport.Height - Top; } }
-        public virtual bool HasChoices { get { return children.Count > 0; } }
-
-        /// <summary>
-        /// The open position leaves room for the Footer.Height bar and a margin below the choices.
-        /// </summary>
-        protected virtual int OpenYPos { get { return (Game as TheGame).Viewport.Height - bounds.Height - Footer.Height - Footer.Margin.Y; } }
-        protected virtual int ClosedYPos { get { return (Game as TheGame).Viewport.Height; } }
-
-        /// <summary>
-        /// Animation duration scales with height: a container as tall as Footer.Height takes 166
-        /// ms.
-        /// </summary>
-        public float AnimationTime { get { return bounds.Height * 166 / Footer.Height; } }
-
-        public FooterBaseChoices(Game game) : base(game) { }
-        public FooterBaseChoices(Game game, Rectangle bounds) : base(game, bounds) { }
 
         protected override void LoadContent()
         {
-            bounds = new Rectangle(
-                Footer.Margin.X,
-                ClosedYPos,
-                (Game as TheGame).Viewport.Width - Footer.Margin.X * 2,
-                0);
-            location = bounds.Location;
+            var buttonSizeRatio = Configuration.ToRatio(new Point(60, 46));
+            // A width of -1 is passed with the height, leaving the width to the picture element.
+            var buttonSize = new Point(bounds.Height - buttonSizeRatio.Y * 2, -1);
+            // The footer starts just below the viewport (Y = viewport height) and is slid into
+            // view on Open.
+            this.bounds = new Rectangle(Footer.Margin.X, (Game as TheGame).Viewport.Height,
+                (Game as TheGame).Viewport.Width - Footer.Margin.X * 2, this.bounds.Height);
+            this.location = bounds.Location;
+            // Writes the static Height back, so every Footer shares the last loaded height.
+            Height = this.bounds.Height;
+            var buttonYPosition = Bounds.Height / 2;
+            this.textButton = new LockedOnOffPicture(Game, "pictos/conv_text_locked",
+                new Point(Configuration.ToRatio(162), buttonYPosition),
+                Color.White,
+                Color.White,
+                Color.White,
+                buttonSize,
+                new Vector2(0f, 0.5f));
+            this.pictureButton = new LockedOnOffPicture(Game, "pictos/conv_selfie_locked",
+                new Point(bounds.Width / 2, buttonYPosition),
+                Color.White,
+                Color.White,
+                Color.White,
+                buttonSize,
+                new Vector2(0.5f, 0.5f));
+            this.emojiButton = new LockedOnOffPicture(Game, "pictos/conv_smiley_locked",
+                new Point(bounds.Width - Configuration.ToRatio(162), buttonYPosition),
+                Color.White,
+                Color.White,
+                Color.White,
+                buttonSize,
+                new Vector2(1f, 0.5f));
+
+            this.Add(this.textButton, -1);
+            this.Add(this.pictureButton, -1);
+            this.Add(this.emojiButton, -1);
+
+            this.textButton.Initialize();
+            this.pictureButton.Initialize();
+            this.emojiButton.Initialize();
+
+            this.textButtonZone = textButton.Bounds;
+            // Inflate by the full width and height makes the tap zone three times the button size
+            // in each direction, e.g. 40x40 becomes 120x120 around the same center.
+            this.textButtonZone.Inflate(this.textButtonZone.Width, this.textButtonZone.Height);
+            this.pictureButtonZone = pictureButton.Bounds;
+            this.pictureButtonZone.Inflate(this.pictureButtonZone.Width, this.pictureButtonZone.Height);
+            this.emojiButtonZone = emojiButton.Bounds;
+            this.emojiButtonZone.Inflate(this.emojiButtonZone.Width, this.emojiButtonZone.Height);
+
+            // One-pixel line across the top edge of the footer.
+            this.Add(new PictureGameElement(Game, Configuration.PlainColor, Point.Zero, new Point(bounds.Width, 1)));
         }
 
         /// <summary>
-        /// Any running open or close animation is cancelled first, so two interpolators never write
-        /// location at the same time.
+        /// Suffix for the resting texture name: "_locked" when the button is locked, otherwise
+        /// empty.
         /// </summary>
-        private void cancelAnimation()
+        private string _locked(LockedOnOffPicture p)
         {
-            if (openOrCloseAnimation != null)
-            {
-                openOrCloseAnimation.Cancel();
-                openOrCloseAnimation = null;
-            }
+            if (!p.IsLocked)
+                return "";
+            return "_locked";
         }
-
-        public virtual void Open()
-        {
-            cancelAnimation();
-            openOrCloseAnimation = new Animation(
-                Game,
-                delegate (float value, bool isdone)
-                {
-                    location = new Point(location.X, (int)value);
-                },
-                new LinearInterpolator(Top, OpenYPos, AnimationTime)
-            );
-        }
-
-        protected void Close(float delay)
-        {
-            cancelAnimation();
-            // Closing an already closed container starts no animation.
-            if (IsOpen)
-            {
-                openOrCloseAnimation = new Animation(
-                Game,
-                delegate (float value, bool isdone)
-                {
-                    location = new Point(location.X, (int)value);
-                },
-                new LinearInterpolator(Top, ClosedYPos, AnimationTime),
-                delay
-            );
-            }
-        }
-        public virtual void Close()
-        {
-            Close(0);
-        }
-        public virtual void EmptyAndClose()
-        {
-            children.Clear();
-            Close();
-        }
-    }
-
-    abstract class FooterChoices : FooterBaseChoices
-    {
         /// <summary>
-        /// The base Footer.Height strip is excluded here, so a choices panel counts as visible only
-        /// above that strip.
+        /// Prefers the text pane when text choices exist; the emoji pane opens only when there are
+        /// no text choices, and the picture pane never opens automatically.
         /// </summary>
-        public override int VisibleHeight { get { return Math.Max(base.VisibleHeight - Footer.Height, 0); } }
-        protected override int ClosedYPos { get { return base.ClosedYPos - Footer.Height; } }
-        // The running fade, cancelled by the next one so that a delayed fade-in cannot show a
-        // panel that was closed before it began.
-        private Animation fade;
-        public FooterChoices(Game game) : base(game) { }
-
         public override void Open()
         {
             base.Open();
-            fade?.Cancel();
-            fade = new Animation(
-                Game,
-                delegate (float value, bool isdone)
-                {
-                    Alpha = value;
-                },
-                new LinearInterpolator(0, 1, 100),
-                AnimationTime);
+
+            if (this.textChoices.HasChoices)
+            {
+                this.openTextPane();
+                return;
+            }
+            if (this.emojiChoices.HasChoices)
+            {
+                this.openEmojiPane();
+            }
+            
+        }
+
+        private void closeAllPanes()
+        {
+            this.closeTextPane();
+            this.closeEmojiPane();
+            this.closePicturePane();
+        }
+
+        /// <summary>
+        /// Every open first closes all panes, which keeps at most one pane and one button on.
+        /// </summary>
+        private void openTextPane()
+        {
+            this.closeAllPanes();
+
+            this.textChoices.Open();
+            this.textButton.TurnOn();
+
+            // A locked button keeps its locked texture even after TurnOn.
+            if (!this.textButton.IsLocked)
+                this.textButton.ChangeTexture("pictos/conv_text_on");
+        }
+
+        private void closeTextPane()
+        {
+            this.textChoices.Close();
+            this.textButton.TurnOff();
+            this.textButton.ChangeTexture("pictos/conv_text" + _locked(this.textButton));
+        }
+       
+        private void openEmojiPane()
+        {
+            this.closeAllPanes();
+
+            this.emojiChoices.Open();
+            this.emojiButton.TurnOn();
+
+            if (!this.emojiButton.IsLocked)
+                this.emojiButton.ChangeTexture("pictos/conv_smiley_on");
+        }
+
+        private void closeEmojiPane()
+        {
+            this.emojiChoices.Close();
+            this.emojiButton.TurnOff();
+            this.emojiButton.ChangeTexture("pictos/conv_smiley" + _locked(this.emojiButton));
+        }
+
+        private void openPicturePane()
+        {
+            this.closeAllPanes();
+            
+            this.pictureButton.TurnOn();
+
+            if (!this.pictureButton.IsLocked)
+                this.pictureButton.ChangeTexture("pictos/conv_selfie_on");
+
+            // Picking the picture pane counts as choosing the picture option at once; it records
+            // its index and pushes the camera screen.
+            this.LastClickedChoiceID = this.pictureChoiceIdx;
+
+            (Game as TheGame).Vibrate(true);
+            (Game as TheGame).ScreenManager.AddScreen(new CameraScreen.CameraScreen(this.pictureChoice), true, true);
+        }
+
+        private void closePicturePane()
+        {
+            this.pictureButton.TurnOff();
+            this.pictureButton.ChangeTexture("pictos/conv_selfie" + _locked(pictureButton));
         }
 
         public override void Close()
         {
-            if (IsOpen)
-            {
-                base.Close();
-                fade?.Cancel();
-                fade = new Animation(
-                    Game,
-                    delegate (float value, bool isdone)
-                    {
-                        Alpha = value;
-                    },
-                    new LinearInterpolator(1, 0, 100));
-            }
+            EmptyAndClose();
         }
 
+        /// <summary>
+        /// Resets everything for the next turn: the close is timed to the slower pane animation,
+        /// then all choices are dropped, all three buttons are locked again and the last choice is
+        /// cleared.
+        /// </summary>
+        public override void EmptyAndClose()
+        {
+            this.Close(Math.Max(this.textChoices.AnimationTime, this.emojiChoices.AnimationTime));
+            this.textChoices.EmptyAndClose();
+            this.pictureChoice = null;
+            this.unpulseSelfieButton();
+            this.emojiChoices.EmptyAndClose();
+            this.textButton.ChangeTexture("pictos/conv_text_locked");
+            this.textButton.Lock();
+            this.pictureButton.ChangeTexture("pictos/conv_selfie_locked");
+            this.pictureButton.Lock();
+            this.emojiButton.ChangeTexture("pictos/conv_smiley_locked");
+            this.emojiButton.Lock();
+            this.LastClickedChoiceID = null;
+        }
+
+        /// <summary>
+        /// Empty choice strings are ignored. Picture choices are tested before emoji, and anything
+        /// that is neither is treated as text; a later picture choice replaces an earlier one.
+        /// </summary>
+        public override void AddChoice(string choiceText, int index)
+        {
+            if (choiceText.Length <= 0)
+                return;
+
+            var picId = Message.IsPicture(choiceText);
+            if (picId != null)
+            {
+                this.pictureChoice = picId;
+                this.pictureChoiceIdx = index;
+                this.pictureButton.ChangeTexture("pictos/conv_selfie");
+                this.pictureButton.Unlock();
+                // The selfie button pulses after 6 seconds only while it is the sole option;
+                // adding an emoji or text choice stops the pulse.
+                if (this.emojiButton.IsLocked && this.textButton.IsLocked)
+                    this.pulseSelfieButton(6000f);
+                return;
+            }
+
+            if (Message.IsEmoji(choiceText))
+            {
+                this.emojiChoices.AddChoice(choiceText, index);
+                this.emojiButton.ChangeTexture("pictos/conv_smiley");
+                this.emojiButton.Unlock();
+                this.unpulseSelfieButton();
+                return;
+            }
+
+            this.textChoices.AddChoice(choiceText, index);
+            this.textButton.ChangeTexture("pictos/conv_text");
+            this.textButton.Unlock();
+            this.unpulseSelfieButton();
+        }
+
+        public void AddChoices(string[] choices)
+        {
+            // The array position becomes the choice index reported back when it is tapped.
+            for (int i = 0; i < choices.Length; ++i)
+                this.AddChoice(choices[i], i);
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            base.Update(gameTime);
+
+            foreach (GameElement e in this.children)
+                e.Update(gameTime, this.bounds.Location);
+
+            // Update texts's position
+            this.textChoices.Update(gameTime);
+            this.emojiChoices.Update(gameTime);
+
+            // Masks follow the top of whichever open list sits higher; with both lists closed they
+            // hug the footer itself.
+            FooterBaseChoices firstChoice = this;
+            if (this.textChoices.IsOpen || this.emojiChoices.IsOpen)
+                firstChoice = (this.textChoices.Bounds.Top < this.emojiChoices.Bounds.Top) ? this.textChoices : this.emojiChoices;
+
+            // Update masks'position
+            this.maskDestination[0].Location = firstChoice.Bounds.Location;
+            this.maskDestination[1].Location = firstChoice.Bounds.Location + new Point(firstChoice.Bounds.Width - this.maskDestination[1].Width, 0);
+            this.maskDestination[2].Location = this.bounds.Location + this.bounds.Size - this.maskDestination[2].Size;
+            this.maskDestination[3].Location = this.bounds.Location + new Point(0, this.bounds.Height - this.maskDestination[3].Height);
+            this.bottomMask.Location = this.bounds.Location + new Point(0, this.bounds.Height);
+
+            // Update button zones
+            Point halfFactor = new Point(2);
+            // Inflate left the zone off center, so it is re-centered on the button each frame
+            // since the footer moves.
+            this.textButtonZone.Location = this.textButton.Bounds.Center - this.textButtonZone.Size / halfFactor;
+            this.pictureButtonZone.Location = this.pictureButton.Bounds.Center - this.pictureButtonZone.Size / halfFactor;
+            this.emojiButtonZone.Location = this.emojiButton.Bounds.Center - this.emojiButtonZone.Size / halfFactor;
+        }
+
+        public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
+        {
+            if (Game is TheGame)
+            {
+                TheGame game = Game as TheGame;
+                game.ScreenManager.EndSpriteBatch(spriteBatch);
+                // Sprite batch restarted in mask mode (true) for the corner masks, then back to
+                // normal mode, before the lists and the footer body are drawn.
+                game.ScreenManager.BeginSpriteBatch(spriteBatch, null, true);
+                for (short i = 0; i < 4; i++)
+                {
+                    // Index 2 (bottom-right) takes mask 0, the rest take mask 1; the flip effect
+                    // per corner comes from MaskEffects.
+                    spriteBatch.Draw(Configuration.MessageMasks[i == 2 ? 0 : 1],
+                        this.maskDestination[i],
+                        Configuration.MessageMasks[i == 2 ? 0 : 1].Bounds,
+                        Color.White,
+                        0f,
+                        Vector2.Zero,
+                        Configuration.MaskEffects[i],
+                        0f);
+                }
+
+                spriteBatch.Draw(Configuration.PlainColor, this.bottomMask, Color.White);
+
+                game.ScreenManager.EndSpriteBatch(spriteBatch);
+                game.ScreenManager.BeginSpriteBatch(spriteBatch, null, false);
+            }
+
+            if (emojiChoices.IsOpen)
+                emojiChoices.Draw(gameTime, spriteBatch);
+            if (textChoices.IsOpen)
+                textChoices.Draw(gameTime, spriteBatch);
+            spriteBatch.Draw(Configuration.PlainColor, this.bounds, Configuration.MainColor);
+            base.Draw(gameTime, spriteBatch);
+            (Game as TheGame).ScreenManager.ResetMask();
+        }
+
+        /// <summary>
+        /// Choice taps are read only from a fully open pane, so taps during the slide animation
+        /// fall through to the buttons. An emoji tap triggers Choose directly and returns null,
+        /// while a text tap is returned to the caller.
+        /// </summary>
         public override int? HandleInput(TouchManager touchManager)
         {
-            foreach (Choice choice in children)
+            int? tappedChoice = null;
+
+            if (this.textChoices.IsFullyOpen)
+                tappedChoice = this.textChoices.HandleInput(touchManager);
+            else if (this.emojiChoices.IsFullyOpen)
             {
-                if (touchManager.IsTapped(choice.GetBounds()))
+                tappedChoice = this.emojiChoices.HandleInput(touchManager);
+                if (tappedChoice.HasValue)
                 {
-                    if (choice is ChoiceMessage)
-                    {
-                        // Every child is assumed to be a ChoiceMessage here. A tap on a text
-                        // choice highlights only that choice.
-                        foreach (Choice otherChoices in children)
-                        {
-                            (otherChoices as ChoiceMessage).Unselect();
-                        }
-
-                        (choice as ChoiceMessage).Select();
-
-                        (Game as TheGame).Vibrate(true);
-                    }
-                    return choice.GetIndex();
+                    this.LastClickedChoiceID = (int)tappedChoice;
+                    (Game as TheGame).Choose();
+                    return null;
                 }
             }
-            return null;
-        }
-    }
 
-    class FooterTextChoices : FooterChoices
-    {
-        public FooterTextChoices(Game game)
-            : base(game)
-        { }
-
-        public override void Initialize()
-        {
-            base.Initialize();
-            bounds.Size = new Point(bounds.Width, Bounds.Height + Configuration.ToRatio(68));
-        }
-
-        public override void AddChoice(string choiceText, int index)
-        {
-            Message message = new ChoiceMessage(Game, index, choiceText, bounds.Width, bounds.Height);
-            Add(message);
-            // Each added choice increases the height by its bubble plus 46 px (scaled), and the
-            // next choice is placed at the previous height.
-            bounds.Size = new Point(
-                bounds.Width,
-                bounds.Height + message.Bounds.Height + Configuration.ToRatio(46));
-        }
-
-        public override void EmptyAndClose()
-        {
-            // The height goes back to the 68 px (scaled) top padding set in Initialize.
-            bounds.Size = new Point(bounds.Width, Configuration.ToRatio(68));
-
-            base.EmptyAndClose();
-        }
-
-        public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
-        {
-            spriteBatch.Draw(Configuration.PlainColor, bounds, Configuration.MainColor);
-            base.Draw(gameTime, spriteBatch);
-        }
-    }
-
-    class FooterEmojiChoices : FooterChoices
-    {
-        private static Point padding = Configuration.ToRatio(new Point(80, 20));
-        private static int lineHeight = Footer.Height;
-        private int currentLine;
-        private int onALine;
-
-        public FooterEmojiChoices(Game game) : base(game) {
-            currentLine = 0;
-            onALine = -1;
-        }
-
-        public override void Initialize()
-        {
-            base.Initialize();
-
-        }
-
-        public override void AddChoice(string choiceText, int index)
-        {
-            int newChildrenWidth = 0;
-            int childrenOnNewLine = 0;
-            if (children.Count > 0)
+            if (!tappedChoice.HasValue)
             {
-                // onALine is learned when the second line starts, and is -1 before then. After
-                // that, the last line holds the count modulo onALine, or a full onALine when the
-                // count is a multiple of it.
-                childrenOnNewLine = onALine > 0 ? ((children.Count - 1) % onALine + 1) : children.Count;
-
-                // Widths assume every emoji is as wide as the first one. Example: 2 existing
-                // emojis of 100 px with 80 px padding give a new line width of 3·100 + 2·80 = 460.
-                newChildrenWidth = (childrenOnNewLine + 1) * children[0].Bounds.Width + childrenOnNewLine * padding.X;
+                // Buttons are checked only when no choice was tapped, and at most one pane opens
+                // per call, in the order text, picture, emoji.
+                if (!this.textButton.IsLocked && touchManager.IsTapped(this.textButtonZone))
+                    this.openTextPane();
+                else if (!this.pictureButton.IsLocked && touchManager.IsTapped(this.pictureButtonZone))
+                    this.openPicturePane();
+                else if (!this.emojiButton.IsLocked && touchManager.IsTapped(this.emojiButtonZone))
+                    this.openEmojiPane();
             }
+            else
+                this.LastClickedChoiceID = (int)tappedChoice;
 
-            // A new line starts when the row plus side padding would exceed the width, and the
-            // container grows by one lineHeight.
-            if (children.Count <= 0 || newChildrenWidth + padding.X * 2 > bounds.Width)
-            {
-                currentLine += 1;
-                if (currentLine > 1 && onALine <= -1)
-                {
-                    onALine = children.Count;
-                }
-
-                bounds.Size = new Point(bounds.Size.X, currentLine * lineHeight);
-                childrenOnNewLine = 0;
-                newChildrenWidth = 0;
-            }
-
-            int xPos = (bounds.Width / 2);
-
-            // Emojis already on the current line are re-centred around the midpoint, and the new
-            // one is appended after them.
-            for (int i = children.Count - childrenOnNewLine; i < children.Count; i++)
-            {
-                children[i].Move(x: xPos - newChildrenWidth / 2);
-                xPos += children[i].Bounds.Width + padding.X;
-            }
-
-            EmojiChoice newChild = new EmojiChoice(
-                Game,
-                Emoji.EmojiCode(choiceText),
-                index,
-                new Point(xPos - newChildrenWidth / 2, (currentLine - 1) * lineHeight + padding.Y),
-                lineHeight - padding.Y * 2);
-            Add(newChild);
-
-            // The first emoji on a line is shifted left by half its width so it is centred.
-            if (childrenOnNewLine == 0)
-            {
-                newChild.MoveBy(new Point(-newChild.Bounds.Width / 2, 0));
-            }
+            return tappedChoice;
         }
 
-        public override void Draw(GameTime gameTime, SpriteBatch spriteBatch)
+        private void pulseSelfieButton(float delay = 0f)
         {
-            spriteBatch.Draw(Configuration.PlainColor, bounds, Configuration.MainColor);
-            base.Draw(gameTime, spriteBatch);
+            // Fades toward 1 if the button is fully transparent, otherwise toward 0, over 1
+            // second; updatePulse restarts it when done, so it alternates without end until
+            // cancelled.
+            this.pulseSelfieAnimation = new Animation(Game, new Animation.Setter(this.updatePulse), new CubicOutInterpolator(this.pictureButton.Alpha, (this.pictureButton.Alpha == 0f) ? 1f : 0f, 1000f), delay);
         }
 
-        public override void EmptyAndClose()
+        private void unpulseSelfieButton()
         {
-            base.EmptyAndClose();
-            // The line counters are reset so the next set of choices starts laying out from the
-            // first line.
-            currentLine = 0;
-            onALine = -1;
+            if (this.pulseSelfieAnimation != null)
+            {
+                this.pulseSelfieAnimation.Cancel();
+                this.pulseSelfieAnimation = null;
+            }
+            // Restores full opacity because a cancelled pulse may stop partway.
+            this.pictureButton.Alpha = 1f;
+        }
+
+        private void updatePulse(float value, bool isDone)
+        {
+            this.pictureButton.Alpha = value;
+            if (isDone)
+                this.pulseSelfieButton(0f);
         }
     }
 }
