@@ -1,7 +1,7 @@
 using Microsoft.Xna.Framework.Graphics;
 
 namespace EMMA {
-    delegate void VoidVoidDeletage();
+    delegate void VoidVoidDelegate();
 
     delegate void VoidTexture2DDelegate(Texture2D texture);
 

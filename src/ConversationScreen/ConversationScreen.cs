@@ -36,9 +36,9 @@ namespace EMMA.ConversationScreen
 
         private double pauseFor;
 
-        private IList<VoidVoidDeletage> whenLoseFocus;
-        private IList<VoidVoidDeletage> whenGainFocus;
-        private IList<Pair<int, VoidVoidDeletage>> callInMs;
+        private IList<VoidVoidDelegate> whenLoseFocus;
+        private IList<VoidVoidDelegate> whenGainFocus;
+        private IList<Pair<int, VoidVoidDelegate>> callInMs;
 
         protected abstract void queueNofication(int id, string text, long inMs);
 
@@ -52,9 +52,9 @@ namespace EMMA.ConversationScreen
         public ConversationScreen()
         {
             dismissNotifications();
-            whenLoseFocus = new List<VoidVoidDeletage>();
-            whenGainFocus = new List<VoidVoidDeletage>();
-            callInMs = new List<Pair<int, VoidVoidDeletage>>();
+            whenLoseFocus = new List<VoidVoidDelegate>();
+            whenGainFocus = new List<VoidVoidDelegate>();
+            callInMs = new List<Pair<int, VoidVoidDelegate>>();
         }
 
         public override void Initialize(ScreenManager screenManager)
@@ -200,8 +200,8 @@ namespace EMMA.ConversationScreen
 
             // Due callbacks are collected first and removed after the loop, because removing from
             // callInMs while enumerating it would throw.
-            IList<Pair<int, VoidVoidDeletage>> toDelete = new List<Pair<int, VoidVoidDeletage>>();
-            foreach (Pair<int, VoidVoidDeletage> pair in callInMs)
+            IList<Pair<int, VoidVoidDelegate>> toDelete = new List<Pair<int, VoidVoidDelegate>>();
+            foreach (Pair<int, VoidVoidDelegate> pair in callInMs)
             {
                 pair.Item1 = pair.Item1 - (int)gameTime.ElapsedGameTime.TotalMilliseconds;
 
@@ -214,7 +214,7 @@ namespace EMMA.ConversationScreen
                 }
             }
 
-            foreach (Pair<int, VoidVoidDeletage> pair in toDelete)
+            foreach (Pair<int, VoidVoidDelegate> pair in toDelete)
             {
                 callInMs.Remove(pair);
             }
@@ -420,7 +420,7 @@ namespace EMMA.ConversationScreen
 
         public override void LoseFocus()
         {
-            foreach (VoidVoidDeletage del in whenLoseFocus)
+            foreach (VoidVoidDelegate del in whenLoseFocus)
             {
                 del();
             }
@@ -428,13 +428,13 @@ namespace EMMA.ConversationScreen
 
         public override void GainFocus()
         {
-            foreach(VoidVoidDeletage del in whenGainFocus)
+            foreach(VoidVoidDelegate del in whenGainFocus)
             {
                 del();
             }
         }
 
-        public void AddFocusHandler(VoidVoidDeletage lose = null, VoidVoidDeletage gain = null)
+        public void AddFocusHandler(VoidVoidDelegate lose = null, VoidVoidDelegate gain = null)
         {
             if (lose != null)
             {
@@ -447,7 +447,7 @@ namespace EMMA.ConversationScreen
             }
         }
 
-        public void RemoveFocusHandler(VoidVoidDeletage lose = null, VoidVoidDeletage gain = null)
+        public void RemoveFocusHandler(VoidVoidDelegate lose = null, VoidVoidDelegate gain = null)
         {
             if (lose != null && whenLoseFocus.Contains(lose))
             {
@@ -460,9 +460,9 @@ namespace EMMA.ConversationScreen
             }
         }
 
-        public void CallInMs(int ms, VoidVoidDeletage del)
+        public void CallInMs(int ms, VoidVoidDelegate del)
         {
-            callInMs.Add(new Pair<int, VoidVoidDeletage>(ms, del));
+            callInMs.Add(new Pair<int, VoidVoidDelegate>(ms, del));
         }
 
         private void thisIsTheEnd(bool animate = true)

@@ -337,7 +337,7 @@ namespace EMMA.ConversationScreen
 			Day.Close();
 		}
 
-		public int AnimatedEmpty(VoidVoidDeletage after = null) {
+		public int AnimatedEmpty(VoidVoidDelegate after = null) {
 			cancelAnimation();
 			Day.Close();
 
@@ -361,7 +361,7 @@ namespace EMMA.ConversationScreen
 			return animTime;
 		}
 
-		public void AnimatedOpen(VoidVoidDeletage after = null) {
+		public void AnimatedOpen(VoidVoidDelegate after = null) {
 			cancelAnimation();
 			Day.Open();
 			flatten();

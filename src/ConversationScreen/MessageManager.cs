@@ -439,7 +439,7 @@ namespace EMMA.ConversationScreen
 							canClick = true;
 						});
 					} else {
-						VoidVoidDeletage toOpen = () => {
+						VoidVoidDelegate toOpen = () => {
 							LoadDay(day.DayID);
 							day.AnimatedOpen(() => {
 								currentDay = day;
