@@ -17,10 +17,10 @@ namespace EMMA
 		public delegate void ForEachScreenDelegate(Screen screen);
 		public SpriteBatch SpriteBatch;
 		/// <summary>
-		/// s1 writes 0 to the stencil wherever a mask is drawn; s2 draws only where 1 &lt;=
+		/// maskWriteStencil writes 0 to the stencil wherever a mask is drawn; maskTestStencil draws only where 1 &lt;=
 		/// stencil, i.e. where it is still 1 after the clear.
 		/// </summary>
-		private DepthStencilState s1, s2;
+		private DepthStencilState maskWriteStencil, maskTestStencil;
 		/// <summary>
 		/// Turns off colour writes so that mask sprites change only the stencil.
 		/// </summary>
@@ -71,7 +71,7 @@ namespace EMMA
 		protected override void LoadContent()
 		{
 			ResetSpriteBatch();
-			s1 = new DepthStencilState()
+			maskWriteStencil = new DepthStencilState()
 			{
 				StencilEnable = true,
 				StencilFunction = CompareFunction.Always,
@@ -79,7 +79,7 @@ namespace EMMA
 				ReferenceStencil = 0,
 				DepthBufferEnable = false
 			};
-			s2 = new DepthStencilState()
+			maskTestStencil = new DepthStencilState()
 			{
 				StencilEnable = true,
 				StencilFunction = CompareFunction.LessEqual,
@@ -177,7 +177,7 @@ namespace EMMA
 		}
 		public override void Draw(GameTime gameTime)
 		{
-			// The stencil is cleared to 1 so s2 passes everywhere until a mask writes 0.
+			// The stencil is cleared to 1 so maskTestStencil passes everywhere until a mask writes 0.
 			GraphicsDevice.Clear(ClearOptions.Target | ClearOptions.Stencil, Color.White, 0, 1);
 			BeginSpriteBatch(SpriteBatch);
 			ForEachScreen(delegate(Screen screen)
@@ -363,7 +363,7 @@ namespace EMMA
 					SpriteSortMode.Immediate,
 					bs,
 					null,
-					s1,
+					maskWriteStencil,
 					null,
 					a
 				);
@@ -374,7 +374,7 @@ namespace EMMA
 					SpriteSortMode.Immediate,
 					blendState ?? BlendState.AlphaBlend,
 					null,
-					s2,
+					maskTestStencil,
 					null
 				);
 			}
