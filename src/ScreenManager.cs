@@ -24,11 +24,11 @@ namespace EMMA
 		/// <summary>
 		/// Turns off colour writes so that mask sprites change only the stencil.
 		/// </summary>
-		private BlendState bs;
+		private BlendState maskBlendState;
 		/// <summary>
 		/// The alpha test drops transparent mask pixels so they leave the stencil untouched.
 		/// </summary>
-		private AlphaTestEffect a;
+		private AlphaTestEffect maskEffect;
 		public TouchManager TouchManager;
 		private IList<Screen> screens;
 		private Stack<Screen> screenStack;
@@ -87,13 +87,13 @@ namespace EMMA
 				ReferenceStencil = 1,
 				DepthBufferEnable = false
 			};
-			bs = new BlendState()
+			maskBlendState = new BlendState()
 			{
 				ColorWriteChannels = ColorWriteChannels.None
 			};
 			// Bottom and Top are swapped to get a y-down projection that matches SpriteBatch
 			// coordinates.
-			a = new AlphaTestEffect(GraphicsDevice) { Projection = Matrix.CreateOrthographicOffCenter(
+			maskEffect = new AlphaTestEffect(GraphicsDevice) { Projection = Matrix.CreateOrthographicOffCenter(
 				Viewport.Left,
 				Viewport.Right,
 				Viewport.Bottom,
@@ -361,11 +361,11 @@ namespace EMMA
 			{
 				spriteBatch.Begin(
 					SpriteSortMode.Immediate,
-					bs,
+					maskBlendState,
 					null,
 					maskWriteStencil,
 					null,
-					a
+					maskEffect
 				);
 			}
 			else
