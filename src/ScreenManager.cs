@@ -327,12 +327,12 @@ namespace EMMA
 		/// <summary>
 		/// Appeler une méthode sur tous les écrans
 		/// </summary>
-		/// <param name="fesd">Méthode à appeler</param>
-		public void ForEachScreen(ForEachScreenDelegate fesd)
+		/// <param name="action">Méthode à appeler</param>
+		public void ForEachScreen(ForEachScreenDelegate action)
 		{
 			foreach (Screen screen in screens)
 			{
-				fesd(screen);
+				action(screen);
 			}
 		}
 		public void ToBackground()
