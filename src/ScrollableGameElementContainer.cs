@@ -110,10 +110,10 @@ namespace EMMA
 		}
 		protected void clamp()
 		{
-			float clamped = translation.Y;
+			float unclamped = translation.Y;
 			// The arguments are given as (max, min) because scrolling down uses negative values.
 			translation.Y = (int)MathHelper.Clamp(translation.Y, maxYTranslation, minYTranslation);
-			if (clamped != translation.Y)
+			if (unclamped != translation.Y)
 			{
 				++nClamps;
 				if (nClamps >= clampThreshold)
