@@ -83,7 +83,7 @@ namespace EMMA
 					deceleration = new LinearInterpolator(
 						gesture.Delta.Y,
 						0,
-						interpolationSpeed(gesture.Delta.Y)
+						decelerationTime(gesture.Delta.Y)
 					);
 					touchManager.ConsumeGestures();
 					break;
@@ -126,7 +126,7 @@ namespace EMMA
 				nClamps = 0;
 			}
 		}
-		private float interpolationSpeed(float from)
+		private float decelerationTime(float from)
 		{
 			// Deceleration time grows with speed: a 6000 px/s flick slows to 0 over 500 ms.
 			return (float)Math.Abs(from) / 6000 * 500;
