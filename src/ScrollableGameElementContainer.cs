@@ -129,7 +129,7 @@ namespace EMMA
 		private float decelerationTime(float from)
 		{
 			// Deceleration time grows with speed: a 6000 px/s flick slows to 0 over 500 ms.
-			return (float)Math.Abs(from) / 6000 * 500;
+			return Math.Abs(from) / 6000 * 500;
 		}
 		protected void scrollTo(int to)
 		{
