@@ -301,8 +301,7 @@ namespace EMMA
 
             // Wrapping is borrowed from ChoiceMessage, with its width widened by a ratio-scaled
             // 120, and only the wrapped text is kept.
-            var temp = new ConversationScreen.ChoiceMessage(Game, 0, newText, maxWidth + Configuration.ToRatio(120), 0, font);
-            this.text = temp.Text;
+            this.text = new ConversationScreen.ChoiceMessage(Game, 0, newText, maxWidth + Configuration.ToRatio(120), 0, font).Text;
         }
     }
 
