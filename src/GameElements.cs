@@ -431,9 +431,9 @@ namespace EMMA
                 spriteBatch.Draw(this.texture, bounds, source, color * Alpha, Rotation, origin, flipped, 0f);
         }
 
-        public void VFlip(bool b)
+        public void VFlip(bool flip)
         {
-            flipped = b ? SpriteEffects.FlipVertically : SpriteEffects.None;
+            flipped = flip ? SpriteEffects.FlipVertically : SpriteEffects.None;
         }
 
         /// <summary>
