@@ -455,7 +455,7 @@ namespace EMMA
 
         public void ChangeTexture(string newTextureName, Rectangle? source = null)
         {
-            ChangeTexture(newTextureName, (Game as TheGame).Content.Load<Texture2D>(newTextureName), source);
+            ChangeTexture(newTextureName, Game.Content.Load<Texture2D>(newTextureName), source);
         }
 
         public void ChangeTexture(string newTextureName, Texture2D newTexture, Rectangle? source = null)
