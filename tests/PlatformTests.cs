@@ -28,7 +28,7 @@ namespace EMMA.Tests
 		public void AQueuedPictureMessageFiresTheReceiverWhichPostsTheGenericText()
 		{
 			var game = TestHost.Game;
-			var queue = typeof(ConversationScreen.ConversationScreen).GetMethod("queueNofication", BindingFlags.NonPublic | BindingFlags.Instance);
+			var queue = typeof(ConversationScreen.ConversationScreen).GetMethod("queueNotification", BindingFlags.NonPublic | BindingFlags.Instance);
 			queue.Invoke(new AndroidConversationScreen(), new object[] { Utils.NotificationIDs[0], "Nour = IMAGE beach", 0L });
 			var notifications = (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 			Assert.False(notifications.Posted.ContainsKey(Utils.NotificationIDs[0]));

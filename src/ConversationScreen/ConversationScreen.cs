@@ -40,7 +40,7 @@ namespace EMMA.ConversationScreen
         private IList<VoidVoidDelegate> whenGainFocus;
         private IList<Pair<int, VoidVoidDelegate>> callInMs;
 
-        protected abstract void queueNofication(int id, string text, long inMs);
+        protected abstract void queueNotification(int id, string text, long inMs);
 
         protected abstract void dismissNotifications();
 
@@ -375,7 +375,7 @@ namespace EMMA.ConversationScreen
                 // away.
                 if (previous == StoryState.Running && nextNotification != null && nextNotification?.Time >= 200)
                 {
-                    queueNofication(Utils.NotificationIDs[0],
+                    queueNotification(Utils.NotificationIDs[0],
                         TextMessage.SanitizeText(nextNotification?.Content),
                         Math.Max((long)nextNotification?.Time, 0));
                 }
@@ -383,10 +383,10 @@ namespace EMMA.ConversationScreen
             else if (Configuration.Time == Configuration.SpeedType.Quick)
             {
                 // 86400000 ms is 24 hours, and 259200000 ms below is 72 hours.
-                queueNofication(Utils.NotificationIDs[0], Constants.Get("default-needs-you-message"), 86400000L);
+                queueNotification(Utils.NotificationIDs[0], Constants.Get("default-needs-you-message"), 86400000L);
             }
 
-            queueNofication(Utils.NotificationIDs[1], Constants.Get("default-needs-you-message"), 259200000L);
+            queueNotification(Utils.NotificationIDs[1], Constants.Get("default-needs-you-message"), 259200000L);
         }
 
         public override void ToForeground()
@@ -504,7 +504,7 @@ namespace EMMA.ConversationScreen
     /// </summary>
     internal class NoNotificationConversationScreen : ConversationScreen
     {
-        protected override void queueNofication(int id, string text, long inMs)
+        protected override void queueNotification(int id, string text, long inMs)
         {
         }
 

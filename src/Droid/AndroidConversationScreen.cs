@@ -23,7 +23,7 @@ namespace EMMA.Droid
             base.HandleInputs (gameTime, touchManager);
 		}
 
-		protected override void queueNofication(int id, string text, long inMs)
+		protected override void queueNotification(int id, string text, long inMs)
         {
 			// Picture messages are replaced by a generic line, because the raw content is not
 			// readable text in a notification.

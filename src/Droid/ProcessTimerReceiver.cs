@@ -13,7 +13,7 @@ namespace EMMA.Droid
 		static NotificationChannel notifChannel;
 
 		/// <summary>
-		/// Fired by the alarm that queueNofication set; it builds and posts one message
+		/// Fired by the alarm that queueNotification set; it builds and posts one message
 		/// notification.
 		/// </summary>
 		public override void OnReceive(Context context, Intent intent)
