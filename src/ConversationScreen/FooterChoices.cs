@@ -1,5 +1,5 @@
 /**
- * This file contains all the logic and view handling of footer for the conversation screen
+ * This file contains the choice panes and choice messages of the footer of the conversation screen
  **/
 
 using System;
