@@ -127,8 +127,8 @@ namespace EMMA.ConversationScreen
 
 			bounds = new Rectangle(bounds.Location, new Point((Game as TheGame).Viewport.Width, 0));
 
-			int carletHalfWidth = bounds.Width/2;
-			GameElement cartel = new DayCartel(Game, new Rectangle(new Point(bounds.Left + carletHalfWidth - carletHalfWidth/2, bounds.Height), new Point(carletHalfWidth, 0)), dayID);
+			int cartelWidth = bounds.Width/2;
+			GameElement cartel = new DayCartel(Game, new Rectangle(new Point(bounds.Left + cartelWidth - cartelWidth/2, bounds.Height), new Point(cartelWidth, 0)), dayID);
 			cartel.Initialize();
 			Add(cartel);
 			bounds.Size += new Point(0, cartel.Bounds.Height);
