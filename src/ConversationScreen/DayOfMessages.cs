@@ -108,16 +108,16 @@ namespace EMMA.ConversationScreen
 		/// </summary>
 		bool shouldRemoveAMessage { get { return children.Count > MaxLoaded+3; } }
 
-		public DayOfMessages(Game game, MessageManager parent, string dayID, int yPos, int t = 0) : base(game, new Rectangle(0, yPos, 0, 0)) {
+		public DayOfMessages(Game game, MessageManager parent, string dayID, int yPos, int fadeInDelay = 0) : base(game, new Rectangle(0, yPos, 0, 0)) {
 			CanLoadTop = true;
 			CanLoadBottom = true;
 
 			this.parent = parent;
 			location = bounds.Location;
 			this.dayID = dayID;
-			if(t > 0) {
+			if(fadeInDelay > 0) {
 				Alpha = 0.0f;
-				new Animation(Game, (value, isDone) => { Alpha = value; }, new LinearInterpolator(0f, 1.0f, AnimationTime), t);
+				new Animation(Game, (value, isDone) => { Alpha = value; }, new LinearInterpolator(0f, 1.0f, AnimationTime), fadeInDelay);
 			}
 			lastTranslation = Point.Zero;
 		}
