@@ -129,9 +129,9 @@ namespace EMMA.ConversationScreen
 		void appearanceStepThreeDone()
 		{
 			// Show the buttons
-			Int32 middle = Configuration.ToRatio(60);
-			Int32 width = bounds.Width - 2 * middle;
-			credits = new Button(Game, Constants.Get("options-restart"), null, Configuration.MainColor, Color.White, new Point(middle, bounds.Height - middle), width, false);
+			Int32 margin = Configuration.ToRatio(60);
+			Int32 width = bounds.Width - 2 * margin;
+			credits = new Button(Game, Constants.Get("options-restart"), null, Configuration.MainColor, Color.White, new Point(margin, bounds.Height - margin), width, false);
 			Add(credits);
 			// The button is placed by its top edge, so it is moved up by its own height to end one
 			// margin above the bottom. The map button then sits one margin above it.
@@ -141,7 +141,7 @@ namespace EMMA.ConversationScreen
 			map = new Button(Game, Constants.Get("end-map"), "pictos/header_map", Color.White, Configuration.DarkGrey, credits.Location, width, true);
 			map.ResizeAndShift(credits.Bounds.Size);
 			Add(map);
-			map.MoveBy(new Point(0, -(map.Bounds.Height + middle)));
+			map.MoveBy(new Point(0, -(map.Bounds.Height + margin)));
 			map.Alpha = 0f;
 		}
 
