@@ -196,8 +196,8 @@ namespace EMMA.ConversationScreen
 				// This is always a zero vector.
 				shader = Utils.SetEffectParameter(shader, "TexturePosition", location.ToVector2() - location.ToVector2());
 				shader = Utils.SetEffectParameter(shader, "TextureSize", bounds.Size.ToVector2());
-				shader = Utils.SetEffectParameter(shader, "TopLimits", new Vector2((float)(bounds.Height / 4), (float)bounds.Height));
-				shader = Utils.SetEffectParameter(shader, "BottomLimits", new Vector2((float)bounds.Height, (float)bounds.Height));
+				shader = Utils.SetEffectParameter(shader, "TopLimits", new Vector2(bounds.Height / 4, bounds.Height));
+				shader = Utils.SetEffectParameter(shader, "BottomLimits", new Vector2(bounds.Height, bounds.Height));
 				((TheGame)Game).ScreenManager.EndSpriteBatch(spriteBatch);
 				spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, null, null, null, shader);
 				nour.Draw(gameTime, spriteBatch);
