@@ -249,8 +249,7 @@ namespace EMMA.ConversationScreen
 				}
 			}, new LinearInterpolator(0f, 1f, DayOfMessages.AnimationTime), 1000);
 
-			var audioManager = (TheGame)Game;
-			audioManager.PlaySound(String.Format("snd__statut_{0}", state == NourState.Away ? "away" : "busy"));
+			((TheGame)Game).PlaySound(String.Format("snd__statut_{0}", state == NourState.Away ? "away" : "busy"));
 		}
 
 		public void RemoveStatusSeparator()
@@ -269,8 +268,7 @@ namespace EMMA.ConversationScreen
 		{
 			RemoveTypebox();
 
-			TheGame game = (TheGame)Game;
-			game.ConversationScreen.SetTextInSender(null);
+			((TheGame)Game).ConversationScreen.SetTextInSender(null);
 		}
 
 		public Message Add(int id, String content, DateTime? datetime, int y = 0, bool animate = true)
