@@ -257,8 +257,7 @@ namespace EMMA.ConversationScreen
                 // Opacity ramps with how far the message list extends below the sender strip: 50
                 // px overflow gives 0.5, and 100 px or more reaches 1. When nothing overflows, the
                 // previous alpha is kept.
-                float opacity = (float)(messages.Bottom - senderBackground.Top) / 100;
-                scrollToBottom.Alpha = opacity;
+                scrollToBottom.Alpha = (float)(messages.Bottom - senderBackground.Top) / 100;
             }
 
             messages.Update(gameTime);
