@@ -232,7 +232,7 @@ namespace EMMA.ConversationScreen
                 Utils.GetNourStateText(this.nourState),
                 statusTextOffset,
                 Color.White,
-                new Nullable<Vector2>(new Vector2(0f, 1f)),
+                new Vector2(0f, 1f),
                 Configuration.GetFontSize("header.status"));
             nourStateText.Alpha = 0.7f;
             this.Add(nourStateText);
