@@ -9,8 +9,6 @@ using System.Text.RegularExpressions;
 
 using EMMA;
 
-using Microsoft.Xna.Framework;
-
 namespace EMMA.ConversationScreen
 {
 	/// <summary>
