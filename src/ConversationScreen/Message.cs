@@ -223,7 +223,7 @@ namespace EMMA.ConversationScreen
 			animationX = new Animation(
 				Game,
 				(value, isDone) => { location.X = (int)value; },
-				new CubicOutInterpolator(location.X, messageDirection.AppearanceDone, (int)AnimationTime),
+				new CubicOutInterpolator(location.X, messageDirection.AppearanceDone, AnimationTime),
 				delay
 			);
 		}
