@@ -94,12 +94,12 @@ namespace EMMA.ConversationScreen
             // vocal ends.
             if (musicManager.VocalIsPlaying)
             {
-                ((TheGame)parent.Game).UpdateMusic(-4);
+                ((TheGame)parent.Game).UpdateMusic((int)MusicManager.OpCode.RESUME);
                 musicManager.VocalPlayer.Pause();
             }
             else
             {
-                ((TheGame)parent.Game).UpdateMusic(-3);
+                ((TheGame)parent.Game).UpdateMusic((int)MusicManager.OpCode.PAUSE);
                 // A position above zero means the vocal was paused partway, so it resumes instead
                 // of starting again from the beginning.
                 if (musicManager.VocalPosition > 0)
@@ -149,7 +149,7 @@ namespace EMMA.ConversationScreen
                         musicManager.VocalPlayer.Stop();
                     }
 
-                    ((TheGame)parent.Game).UpdateMusic(-4);
+                    ((TheGame)parent.Game).UpdateMusic((int)MusicManager.OpCode.RESUME);
                 }
             }
 
