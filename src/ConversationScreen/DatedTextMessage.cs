@@ -28,7 +28,7 @@ namespace EMMA.ConversationScreen
                 maximumX = Math.Max(maximumX, emoji.Bounds.Right + padding.X);
             }
             // The minimum width is a third of the bubble when FontSize is 0 and half otherwise.
-            var minimumX = Configuration.FontSize == 0 ? parent.Bounds.Width / 3 : parent.Bounds.Width / 2;
+            var minimumX = Configuration.FontSize == Configuration.FontSizes.Small ? parent.Bounds.Width / 3 : parent.Bounds.Width / 2;
             // The base constructor already reduced padding.Y, so it is subtracted here to avoid
             // counting that space twice.
             this.parent.Resize(new Point(Math.Max(minimumX, maximumX), this.parent.Bounds.Height + this.time.Bounds.Height + timePadding - padding.Y));
