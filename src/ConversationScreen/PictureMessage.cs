@@ -23,14 +23,14 @@ namespace EMMA.ConversationScreen
         private Texture2D blurredPicture;
         private Rectangle source;
         private Vector2 scale;
-        private loading isLoaded;
+        private loading loadingState;
         private PictureGameElement downloadIcon;
         private ProgressBar loader;
         protected TextGameElement time;
         private bool shouldReload;
         private static int compressionFactor = 16;
 
-        public bool IsLoaded => isLoaded == loading.Loaded;
+        public bool IsLoaded => loadingState == loading.Loaded;
 
         public override string Time => time.Text;
 
@@ -41,9 +41,9 @@ namespace EMMA.ConversationScreen
             var selfie = Database.GetDB().GetSelfie(textureName);
             // A missing selfie record counts as not downloaded, so the constructor records it
             // before any download starts.
-            isLoaded = (selfie == null || !selfie.Value.Downloaded) ? loading.NotLoaded : loading.Loaded;
+            loadingState = (selfie == null || !selfie.Value.Downloaded) ? loading.NotLoaded : loading.Loaded;
 
-            if (isLoaded == loading.NotLoaded)
+            if (loadingState == loading.NotLoaded)
                 Database.GetDB().AddSelfie(textureName, ((TheGame)parent.Game).ConversationScreen.Story.MapLocation, 0, 0, Vector2.Zero, false);
 
             // We need the pic to be a square
@@ -73,12 +73,12 @@ namespace EMMA.ConversationScreen
         /// </summary>
         public void Load(bool instant = false)
         {
-            if (isLoaded == loading.NotLoaded)
+            if (loadingState == loading.NotLoaded)
             {
                 if (!instant)
                 {
                     // We indicate it is being loaded
-                    isLoaded = loading.Loading;
+                    loadingState = loading.Loading;
 
                     // We go basically to the same loading process as a gameScreen. Before the
                     // texture has arrived there is no bar yet: _loadTexture starts it then.
@@ -88,7 +88,7 @@ namespace EMMA.ConversationScreen
                 {
                     // The instant path drops the loader so Update and Draw skip the icon and the
                     // bar.
-                    isLoaded = loading.Loaded;
+                    loadingState = loading.Loaded;
 
                     ((TheGame)parent.Game).ConversationScreen.EmitImageReceived(textureName);
 
@@ -149,7 +149,7 @@ namespace EMMA.ConversationScreen
 
             // The blur and the download controls are only built while nothing has been downloaded,
             // so a Loaded picture shows straight away.
-            if (isLoaded != loading.Loaded)
+            if (loadingState != loading.Loaded)
             {
                 if (blurredPicture != null)
                     blurredPicture.Dispose();
@@ -161,7 +161,7 @@ namespace EMMA.ConversationScreen
                     20,
                     Color.DarkGray,
                     Color.White);
-                if (isLoaded == loading.Loading)
+                if (loadingState == loading.Loading)
                     loader.Start();
 
                 // We create a download icon
@@ -207,9 +207,9 @@ namespace EMMA.ConversationScreen
         {
             (parent.Game as TheGame).Vibrate();
 
-            if (isLoaded == loading.Loaded)
+            if (loadingState == loading.Loaded)
                 Open = true;
-            else if (isLoaded == loading.NotLoaded)
+            else if (loadingState == loading.NotLoaded)
                 Load();
 
         }
@@ -234,7 +234,7 @@ namespace EMMA.ConversationScreen
                 loader.Update(gameTime, parent.Bounds.Location);
 
                 // If the download is over, then we switch to the loaded state
-                if (isLoaded == loading.Loading && loader.IsDone)
+                if (loadingState == loading.Loading && loader.IsDone)
                 {
                     (parent.Game as TheGame).PlaySound("snd__photo_download");
 
@@ -242,7 +242,7 @@ namespace EMMA.ConversationScreen
                     downloadIcon = null;
                     loader = null;
 
-                    isLoaded = loading.Loaded;
+                    loadingState = loading.Loaded;
 
                     // We already open the picture
                     Open = true;
@@ -261,7 +261,7 @@ namespace EMMA.ConversationScreen
             // Depending on the state of the picture, we display either the actual picture or a blurred version of it
             if (picture != null)
             {
-                if (isLoaded == loading.Loaded)
+                if (loadingState == loading.Loaded)
                     spriteBatch.Draw(picture, parent.Bounds, source, Color.White);
                 else if (blurredPicture != null)
                     spriteBatch.Draw(blurredPicture, parent.Bounds, blurredPicture.Bounds, Color.White);
