@@ -106,7 +106,7 @@ namespace EMMA.ConversationScreen
 
             int currentLine = 0;
             string line = "";
-            string subEmoji = "";
+            string wrappedText = "";
 
             // The loop consumes text from the front into line. A too-long line is cut at its last
             // space, and the cut-off part goes back onto text to be processed again.
@@ -125,7 +125,7 @@ namespace EMMA.ConversationScreen
                             var p = new Point(padding.X + (int)measureStringWidthAtRatio(line), padding.Y + currentLine * lineHeight);
                             // The emoji's index counts the finished text plus the current line,
                             // which still holds the placeholder spaces of earlier emojis.
-                            Emoji n = new Emoji(Game, Emoji.EmojiCode(text), subEmoji.Length + line.Length /* We ignore the length of nonBreakingSpaces since there are only there to fake emojis, not to match subText */, p, lineHeight);
+                            Emoji n = new Emoji(Game, Emoji.EmojiCode(text), wrappedText.Length + line.Length /* We ignore the length of nonBreakingSpaces since there are only there to fake emojis, not to match wrappedText */, p, lineHeight);
                             n.Initialize();
                             // We add it to the list of emojis
                             emojis.Add(n);
@@ -196,7 +196,7 @@ namespace EMMA.ConversationScreen
                     // where their placeholders start there, one line return later in the text
                     foreach (Emoji emoji in emojis)
                     {
-                        int start = emoji.CharPosition - subEmoji.Length - separatingSpaceIndex - trimmed;
+                        int start = emoji.CharPosition - wrappedText.Length - separatingSpaceIndex - trimmed;
                         if (start >= 0)
                         {
                             emoji.Move(new Point(padding.X + (int)measureStringWidthAtRatio(text.Substring(0, start)), padding.Y + (currentLine + 1) * lineHeight));
@@ -206,7 +206,7 @@ namespace EMMA.ConversationScreen
 
                     // We add ou processed line to the final text along with a carriage return for the next one (if
                     // there is some text to be processed)
-                    subEmoji += line.Substring(0, separatingSpaceIndex) + ((text.Length > 0) ? "\n" : "");
+                    wrappedText += line.Substring(0, separatingSpaceIndex) + ((text.Length > 0) ? "\n" : "");
 
                     // We then prepare a new line
                     line = "";
@@ -215,10 +215,10 @@ namespace EMMA.ConversationScreen
             }
 
             // We add the last line to the final text
-            subEmoji += line;
+            wrappedText += line;
 
             // We return the text with page breaks to ensure it fits the screen
-            return subEmoji;
+            return wrappedText;
         }
 
         /// <summary>
