@@ -125,13 +125,13 @@ namespace EMMA.ConversationScreen
                             var p = new Point(padding.X + (int)measureStringWidthAtRatio(line), padding.Y + currentLine * lineHeight);
                             // The emoji's index counts the finished text plus the current line,
                             // which still holds the placeholder spaces of earlier emojis.
-                            Emoji n = new Emoji(Game, Emoji.EmojiCode(text), wrappedText.Length + line.Length /* We ignore the length of nonBreakingSpaces since there are only there to fake emojis, not to match wrappedText */, p, lineHeight);
-                            n.Initialize();
+                            Emoji emoji = new Emoji(Game, Emoji.EmojiCode(text), wrappedText.Length + line.Length /* We ignore the length of nonBreakingSpaces since there are only there to fake emojis, not to match wrappedText */, p, lineHeight);
+                            emoji.Initialize();
                             // We add it to the list of emojis
-                            emojis.Add(n);
+                            emojis.Add(emoji);
 
                             // We mask the emoji in the string with a non breaking space
-                            for(int i = 0; i * emojiWidth <= n.Bounds.Width; i++)
+                            for(int i = 0; i * emojiWidth <= emoji.Bounds.Width; i++)
                             {
                                 line += Constants.NonBreakingSpace;
                             }
