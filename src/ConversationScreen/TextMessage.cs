@@ -76,11 +76,11 @@ namespace EMMA.ConversationScreen
             // Only newlines and spaces are trimmed from the ends; tabs and other whitespace stay.
             text = text.Trim(new char[] {'\n',' '});
 
-            string replacableChar = "?:;!»";
+            string replaceableChars = "?:;!»";
 
-            for (int i = 0 ; i < replacableChar.Length ; i++)
+            for (int i = 0 ; i < replaceableChars.Length ; i++)
             {
-                var c = replacableChar[i];
+                var c = replaceableChars[i];
                 // Gluing a space to the following ?:;!» keeps that punctuation from being wrapped
                 // onto a line by itself.
                 text = text.Replace(" "+c, Constants.NonBreakingSpace + c);
