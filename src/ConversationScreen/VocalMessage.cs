@@ -40,14 +40,14 @@ namespace EMMA.ConversationScreen
             button = new Dictionary<bool, PictureGameElement>();
 
             // Since button is an array of two possible sprites, we need to refresh the position for both
-            foreach (var isPlayButton in new bool[] { true, false })
+            foreach (var vocalIsPlaying in new bool[] { true, false })
             {
                 var button = new PictureGameElement(parent.Game,
-                    isPlayButton ? "pictos/conv_pauseVocal" : "pictos/conv_playVocal",
+                    vocalIsPlaying ? "pictos/conv_pauseVocal" : "pictos/conv_playVocal",
                     padding,
                     new Point(-1, Configuration.ToRatio(95)));
                 button.Initialize();
-                this.button[isPlayButton] = button;
+                this.button[vocalIsPlaying] = button;
             }
 
             // Then we calculate stuff depending on the button size
