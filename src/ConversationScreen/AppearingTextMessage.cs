@@ -28,7 +28,7 @@ namespace EMMA.ConversationScreen
         /// Characters appear every 50 ms and are erased twice as fast, every 25 ms.
         /// </summary>
         public static int CharacterSpeed = 50; // Milisecond between two appearing chars
-        private short sound;
+        private short soundCountdown;
         private Random rnd;
         /// <summary>
         /// Either check is true only in the matching direction, so a static text never counts as
@@ -64,7 +64,7 @@ namespace EMMA.ConversationScreen
             updateSize(true);
             // Counter that leads to a typing sound on every second character after a short initial
             // delay.
-            sound = 3;
+            soundCountdown = 3;
             rnd = new Random();
         }
 
@@ -154,14 +154,14 @@ namespace EMMA.ConversationScreen
                     if (direction == ApparitionDirection.APPEARING)
                     {
                         displayedText += text[displayedText.Length].ToString();
-                        if (sound <= 0)
+                        if (soundCountdown <= 0)
                         {
                             ((TheGame) parent.Game).PlaySound(string.Format("snd__tick_txt_{0}", rnd.Next(1, 3)));
-                            sound = 1;
+                            soundCountdown = 1;
                         }
                         else
                         {
-                           --sound; 
+                           --soundCountdown; 
                         }
                     }
                     else
