@@ -70,9 +70,9 @@ namespace EMMA.ConversationScreen
 
         public int CharPosition { get { return charPosition; } set { charPosition = value; } }
 
-        public Emoji(Game game, int emoji, int charPosition, Point position, int height) : base(game, "emojis/emoji64", position, new Point(-1, height))
+        public Emoji(Game game, int emojiCode, int charPosition, Point position, int height) : base(game, "emojis/emoji64", position, new Point(-1, height))
         {
-            this.emojiCode = emoji;
+            this.emojiCode = emojiCode;
             this.charPosition = charPosition;
         }
 
