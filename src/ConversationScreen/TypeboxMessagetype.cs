@@ -13,9 +13,9 @@ namespace EMMA.ConversationScreen
 		{
 			// The icon is one and a half line heights of the message font tall, scaled from
 			// 64-pixel source frames.
-			Single labelSize = ((TheGame)this.parent.Game).MainFont.MeasureString(" ").Y * Utils.GetFontScale(Configuration.GetFontSize("message")) * 1.5f;
+			Single iconSize = ((TheGame)this.parent.Game).MainFont.MeasureString(" ").Y * Utils.GetFontScale(Configuration.GetFontSize("message")) * 1.5f;
 		
-			typeboxAnimation = new AnimatedPictureGameElement(parent.Game, "pictos/typebox", new Point(padding.X, 0), new Point(64), new Point((Int32)labelSize));
+			typeboxAnimation = new AnimatedPictureGameElement(parent.Game, "pictos/typebox", new Point(padding.X, 0), new Point(64), new Point((Int32)iconSize));
 			typeboxAnimation.Initialize();
 			// The loop has 24 frames shown 33 ms apart, about 0.8 s per cycle.
 			typeboxAnimation.AddAnimation("typebox", Enumerable.Range(0, 24).ToArray(), 33);
