@@ -134,7 +134,7 @@ namespace EMMA
 			// and the time before the next message is elaped
 			if (nextMessage != null)
 			{
-				updateRunninWhenNextMessage(gameTime, messages);
+				updateRunningWhenNextMessage(gameTime, messages);
 			}
 			else if (Story != null)
 			{
@@ -155,7 +155,7 @@ namespace EMMA
 		/// Counts down the delay in milliseconds; e.g. a 2400 ms delay at 16 ms frames takes 150
 		/// frames.
 		/// </summary>
-		protected virtual void updateRunninWhenNextMessage(GameTime gameTime, ConversationScreen.IMessageManager messages)
+		protected virtual void updateRunningWhenNextMessage(GameTime gameTime, ConversationScreen.IMessageManager messages)
 		{
 			timeBeforeNextMessage -= gameTime.ElapsedGameTime.TotalMilliseconds;
 			if (timeBeforeNextMessage <= 0)

@@ -199,7 +199,7 @@ namespace EMMA.ConversationScreen
 			return consumed;
 		}
 
-		protected override void updateRunninWhenNextMessage(GameTime gameTime, IMessageManager messages)
+		protected override void updateRunningWhenNextMessage(GameTime gameTime, IMessageManager messages)
 		{
 			bool isFake = Utils.FakeCmdCheck.IsMatch(nextMessage);
 			bool isMajd = Utils.WhatDirIsThis(nextMessage) == Message.Direction.Out;
@@ -224,7 +224,7 @@ namespace EMMA.ConversationScreen
 				this.messages.AddTypebox();
 			}
 
-			base.updateRunninWhenNextMessage(gameTime, messages);
+			base.updateRunningWhenNextMessage(gameTime, messages);
 		}
 
 		protected override double onWaitCmd(double timeBeforeNextMessage, Match match)
@@ -284,7 +284,7 @@ namespace EMMA.ConversationScreen
 			if (!inSender)
 				return;
 			timeBeforeNextMessage = 0;
-			base.updateRunninWhenNextMessage(new GameTime(), messages);
+			base.updateRunningWhenNextMessage(new GameTime(), messages);
 		}
 
 		/// <summary>
