@@ -347,9 +347,9 @@ namespace EMMA
 		protected virtual void onMusicCmd(Match match)
 		{
 			if (match.Groups[2].Value == Utils.MusicStopCmd)
-				nextMusic = -1;
+				nextMusic = (int)MusicManager.OpCode.STOP;
 			else if (match.Groups[2].Value == Utils.MusicEvolveCmd)
-				nextMusic = -2;
+				nextMusic = (int)MusicManager.OpCode.EVOLVE;
 			else
 				nextMusic = int.Parse(match.Groups[2].Value);
 		}
