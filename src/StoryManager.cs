@@ -85,11 +85,9 @@ namespace EMMA
 		 */
 		protected virtual ConversationScreen.Message AddMessage(ConversationScreen.IMessageManager messages, int id = 0, int y = 0)
 		{
-			ConversationScreen.Message message = null;
-			
 			// The null check below suggests Add may return no message, so later steps must cope
 			// with that.
-			message = messages.Add(id, nextMessage, time, y, true);
+			ConversationScreen.Message message = messages.Add(id, nextMessage, time, y, true);
 			// Counts the cleaned text, so markup stripped by CleanMessageContent never adds to
 			// charCount.
 			addToCharCount(ConversationScreen.MessageManager.CleanMessageContent(nextMessage).Length);
@@ -441,10 +439,9 @@ namespace EMMA
 				return currentChoices[choiceIndex];
 
 			string beforeState = Story.state.ToJson();
-			string choiceText = null;
 
 			Story.ChooseChoiceIndex(choiceIndex);
-			choiceText = Story.Continue();
+			string choiceText = Story.Continue();
 			// Restores the state so peeking never commits the choice.
 			Story.state.LoadJson(beforeState);
 
