@@ -162,7 +162,7 @@ namespace EMMA
 				// was read.
 				if (nextMusic != null)
 				{
-					((Game as TheGame)).UpdateMusic(nextMusic.Value);
+					(Game as TheGame).UpdateMusic(nextMusic.Value);
 					nextMusic = null;
 				}
 
