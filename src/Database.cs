@@ -291,11 +291,11 @@ namespace EMMA
         {
             // The first entry of the language's list is the one returned, since non-new saves
             // replace the first element in place.
-            var saves = saveDB[language ?? Configuration.CurrentLanguage]?.FirstOrDefault();
+            var save = saveDB[language ?? Configuration.CurrentLanguage]?.FirstOrDefault();
 
-            if (saves != null)
+            if (save != null)
             {
-                return new Save(saves);
+                return new Save(save);
             }
             return null;
         }
