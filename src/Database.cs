@@ -525,15 +525,15 @@ namespace EMMA
         /// <param name="path">The full path to the choice. Used as primary key</param>
         public void AddChoice(int choice, string path)
         {
-            var temp = (JArray)choiceDB;
+            var choices = (JArray)choiceDB;
             // A path already stored keeps its first choice; later choices for the same path are
             // ignored.
-            if (temp.FirstOrDefault(_c => (string)_c[2] == path) == null)
+            if (choices.FirstOrDefault(_c => (string)_c[2] == path) == null)
             {
                 // Each choice is [index, choice, path], where index is the list length at
                 // insertion.
-                temp.Add(new JArray(temp.Count, choice, path));
-                choiceDB = temp;
+                choices.Add(new JArray(choices.Count, choice, path));
+                choiceDB = choices;
             }
         }
 
