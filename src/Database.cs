@@ -234,9 +234,9 @@ namespace EMMA
             {
                 // A new day is appended to the index before its file is written, so the index
                 // order is the order in which days were first cached.
-                var JsonDate = messageDB;
-                ((JArray)JsonDate).Add(new JValue(day));
-                messageDB = JsonDate;
+                var days = messageDB;
+                ((JArray)days).Add(new JValue(day));
+                messageDB = days;
                 // create message cache
                 messageCache = new Tuple<string, JToken, string>(day, JObject.FromObject(new { m = new JArray() }), path);
                 writeCache();
