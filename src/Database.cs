@@ -462,14 +462,14 @@ namespace EMMA
                 cacheMessages(lastDay);
             }
 
-            if (messageCache.Item2["m"].Last != null && ((string)messageCache.Item2["m"].Last[1]).Contains("VOCAL"))
+            if (messageCache.Item2[messageDBName].Last != null && ((string)messageCache.Item2[messageDBName].Last[1]).Contains("VOCAL"))
             {
                 var epilogues = new List<IDictionary<string, string>>();
                 epilogues.Add(new Dictionary<string, string>()
                 {
-                    { "ID", (string)messageCache.Item2["m"].Last[0] },
-                    { "Content", (string)messageCache.Item2["m"].Last[1] },
-                    { "Time", (string)messageCache.Item2["m"].Last[3] }
+                    { "ID", (string)messageCache.Item2[messageDBName].Last[0] },
+                    { "Content", (string)messageCache.Item2[messageDBName].Last[1] },
+                    { "Time", (string)messageCache.Item2[messageDBName].Last[3] }
                 });
                 return epilogues;
             }
