@@ -694,7 +694,7 @@ namespace EMMA
             {
                 // The matches are copied into a list first, since removing from the array while
                 // enumerating it would fail.
-                pathDB.Where(_s => (int)_s[0] > idx).ToList().ForEach(_s => pathDB.Remove(_s));
+                pathDB.Where(_p => (int)_p[0] > idx).ToList().ForEach(_p => pathDB.Remove(_p));
                 this.pathDB = pathDB;
             }
         }
