@@ -146,9 +146,9 @@ namespace EMMA
 			{
 				if (MapData.instance.compositePaths.ContainsKey(key))
 				{
-					foreach (string key2 in MapData.instance.compositePaths[key])
+					foreach (string subKey in MapData.instance.compositePaths[key])
 					{
-						Get(key2).ToList().
+						Get(subKey).ToList().
 							ForEach(x =>
 							{
 								if (!path.ContainsKey(x.Key))
