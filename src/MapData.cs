@@ -114,7 +114,7 @@ namespace EMMA
 				MapData.instance = new MapData();
 			// Returns every point whose first item equals id. The query is lazy, so it reads the
 			// dictionary when it is enumerated.
-			return MapData.instance.points.Where((point, a) => point.Value.Item1 == id);
+			return MapData.instance.points.Where(point => point.Value.Item1 == id);
 		}
 
 		public static Tuple<short, uint, uint> Get(short id)
