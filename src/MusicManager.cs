@@ -150,16 +150,16 @@ namespace EMMA
 			hardStop(1);
 			currentID = null;
 		}
-		protected void hardStop(short id)
+		protected void hardStop(short slot)
 		{
-			if (exists(id))
+			if (exists(slot))
 			{
-				if (isPlaying(id))
+				if (isPlaying(slot))
 				{
-					players[id].Stop();
+					players[slot].Stop();
 				}
-				players[id].Dispose();
-				players[id] = null;
+				players[slot].Dispose();
+				players[slot] = null;
 			}
 		}
 		/// <summary>
@@ -237,13 +237,13 @@ namespace EMMA
 				fade = null;
 			}
 		}
-		protected bool exists(short id)
+		protected bool exists(short slot)
 		{
-			return players[id] != null;
+			return players[slot] != null;
 		}
-		protected bool isPlaying(short id)
+		protected bool isPlaying(short slot)
 		{
-			return exists(id) && players[id].IsPlaying;
+			return exists(slot) && players[slot].IsPlaying;
 		}
 		/// <summary>
 		/// Sets both slots to full volume (or 0 with music off), which also cuts short any fade in
@@ -259,11 +259,11 @@ namespace EMMA
 				}
 			}
 		}
-		protected void updateVolumeFor(short id, float value)
+		protected void updateVolumeFor(short slot, float value)
 		{
-			if (exists(id))
+			if (exists(slot))
 			{
-				updateVolumeFor(players[id], value);
+				updateVolumeFor(players[slot], value);
 			}
 		}
 		protected void updateVolumeFor(MediaPlayer player, float value)
