@@ -16,7 +16,7 @@ namespace EMMA.Droid
 			// screen skips its normal input handling for that frame.
 			if (GamePad.GetState (PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
             {
-                ((Activity)Game.Activity).MoveTaskToBack (true);
+                Game.Activity.MoveTaskToBack (true);
 				return;
 			}
             
