@@ -179,7 +179,7 @@ namespace EMMA.SplashScreen {
 
 		public override void HandleInputs (GameTime gameTime, TouchManager touchManager) {
 			if (GamePad.GetState(PlayerIndex.One).Buttons.Back == Microsoft.Xna.Framework.Input.ButtonState.Pressed) {
-				((Android.App.Activity)Microsoft.Xna.Framework.Game.Activity).MoveTaskToBack (true);
+				Microsoft.Xna.Framework.Game.Activity.MoveTaskToBack (true);
 				return;
 			}
 			if (canSkip) {
