@@ -319,8 +319,7 @@ namespace EMMA.IntroScreen
 		{
 			if (GamePad.GetState(0).Buttons.Back == ButtonState.Pressed)
 			{
-			    Android.App.Activity activity = Microsoft.Xna.Framework.Game.Activity as Android.App.Activity;
-				activity?.MoveTaskToBack(true);
+				Microsoft.Xna.Framework.Game.Activity?.MoveTaskToBack(true);
 			}
             else if (touchManager.IsTapped(Manager.Viewport))
 			{
