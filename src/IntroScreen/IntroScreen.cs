@@ -398,7 +398,7 @@ namespace EMMA.IntroScreen
 				if (isDone)
 				{
 					if (remaining > 0)
-						skipPulseIn((short)--remaining);
+						skipPulseIn(--remaining);
 					else
 					{
 						canSkip = false;
