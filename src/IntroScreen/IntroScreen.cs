@@ -56,8 +56,7 @@ namespace EMMA.IntroScreen
 			{
 				story = new StoryManager(Manager.Game);
 
-				string text = Constants.Get("intro-skip");
-				skip = new TextGameElement(Manager.Game, text, new Microsoft.Xna.Framework.Point(Manager.Viewport.Width / 2, Configuration.ToRatio(30)), Color.White, new Vector2(0.5f, 0), Configuration.ToRatio(35));
+				skip = new TextGameElement(Manager.Game, Constants.Get("intro-skip"), new Microsoft.Xna.Framework.Point(Manager.Viewport.Width / 2, Configuration.ToRatio(30)), Color.White, new Vector2(0.5f, 0), Configuration.ToRatio(35));
 				skip.Initialize();
 				skip.Alpha = 0f;
 
