@@ -112,17 +112,17 @@ namespace EMMA.IntroScreen
 			container.Alpha = 0f;
 
 			int middleX = container.Bounds.Width / 2;
-			// A quarter of the height despite the name: card 0 has four rows, each centred at
+			// A quarter of the height: card 0 has four rows, each centred at
 			// k*h/4 + h/8.
-			int fifthHeight = container.Bounds.Height / 4;
+			int quarterHeight = container.Bounds.Height / 4;
 			var maxSize = new Point(middleX, -1);
 			Vector2 center = new Vector2(0.5f, 0.5f);
 			if (id == 0)
 			{
-				container.Add(new TextGameElement(Manager.Game, Constants.Get("intro-by").ToUpper(), new Point(middleX, fifthHeight / 2), Color.White, center, Configuration.ToRatio(45)));
-				container.Add(new PictureGameElement(Manager.Game, "intro/EvneVel", new Point(middleX, fifthHeight + fifthHeight / 2), new Point(Configuration.ToRatio(363), -1), center));
-				container.Add(new PictureGameElement(Manager.Game, "intro/Logo_FIGS", new Point(middleX, fifthHeight * 2 + fifthHeight / 2), new Point(Configuration.ToRatio(384), -1), center));
-				container.Add(new PictureGameElement(Manager.Game, "intro/arte_logo", new Point(middleX, fifthHeight * 3 + fifthHeight / 2), new Point(Configuration.ToRatio(480), -1), center));
+				container.Add(new TextGameElement(Manager.Game, Constants.Get("intro-by").ToUpper(), new Point(middleX, quarterHeight / 2), Color.White, center, Configuration.ToRatio(45)));
+				container.Add(new PictureGameElement(Manager.Game, "intro/EvneVel", new Point(middleX, quarterHeight + quarterHeight / 2), new Point(Configuration.ToRatio(363), -1), center));
+				container.Add(new PictureGameElement(Manager.Game, "intro/Logo_FIGS", new Point(middleX, quarterHeight * 2 + quarterHeight / 2), new Point(Configuration.ToRatio(384), -1), center));
+				container.Add(new PictureGameElement(Manager.Game, "intro/arte_logo", new Point(middleX, quarterHeight * 3 + quarterHeight / 2), new Point(Configuration.ToRatio(480), -1), center));
 			}
 			else if (id == 1)
 			{
