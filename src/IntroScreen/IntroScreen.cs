@@ -75,7 +75,7 @@ namespace EMMA.IntroScreen
 		private void createGradientTexture()
 		{
 			Effect shader = Utils.LoadEffect(Manager.Game.Content, "shaders/credits");
-			SpriteBatch gs = new SpriteBatch(Manager.GraphicsDevice);
+			SpriteBatch spriteBatch = new SpriteBatch(Manager.GraphicsDevice);
 			gradientTexture = new RenderTarget2D(Manager.Game.GraphicsDevice, Manager.Viewport.Width, Manager.Viewport.Height);
 
 			shader = Utils.SetEffectParameter(shader, "TextureSize", gradientTexture.Bounds.Size.ToVector2());
@@ -85,17 +85,17 @@ namespace EMMA.IntroScreen
 			// frame.
 			Manager.GraphicsDevice.SetRenderTarget(gradientTexture as RenderTarget2D);
 			Manager.GraphicsDevice.Clear(Color.Transparent);
-			gs.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, effect: shader);
+			spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.AlphaBlend, effect: shader);
 			// Set after Begin; with Immediate sort mode, parameters are read at each Draw call, so
 			// these values still apply.
 			shader = Utils.SetEffectParameter(shader, "TopLimits", new Vector2(0, gradientTexture.Height));
 			shader = Utils.SetEffectParameter(shader, "BottomLimits", new Vector2(gradientTexture.Height, gradientTexture.Height));
-			gs.Draw(Configuration.PlainColor, gradientTexture.Bounds, Color.White);
-			gs.End();
+			spriteBatch.Draw(Configuration.PlainColor, gradientTexture.Bounds, Color.White);
+			spriteBatch.End();
 			// Restores the back buffer; without it, later drawing would go into the gradient
 			// texture.
 			Manager.GraphicsDevice.SetRenderTargets();
-			gs.Dispose();
+			spriteBatch.Dispose();
 		}
 
 		/// <summary>
