@@ -14,7 +14,7 @@ namespace EMMA.SplashScreen {
 	class SplashScreen : Screen {
 
 		/// <summary>
-		/// The game passed in here is used by ShowAPKExpensionError, while layout elsewhere goes
+		/// The game passed in here is used by ShowAPKExpansionError, while layout elsewhere goes
 		/// through Manager.
 		/// </summary>
 		TheGame game;
@@ -132,9 +132,9 @@ namespace EMMA.SplashScreen {
 						// An access failure inside the content load gets its own message, distinct
 						// from missing data.
 						if (e.InnerException != null && e.InnerException is System.UnauthorizedAccessException)
-							ShowAPKExpensionError(true);
+							ShowAPKExpansionError(true);
 						else
-							ShowAPKExpensionError();
+							ShowAPKExpansionError();
 					}
 				}) { Priority = ThreadPriority.Normal }.Start ();
 			}
@@ -156,7 +156,7 @@ namespace EMMA.SplashScreen {
 			canSkip = true;
 		}
 
-		public void ShowAPKExpensionError (bool accessError = false) {
+		public void ShowAPKExpansionError (bool accessError = false) {
 			int fontSize = Configuration.GetFontSize ("header.name");
 			float fontScale = Utils.GetFontScale (fontSize);
 			int size = (int)(game.Viewport.Width / fontScale * .9f);
