@@ -33,31 +33,31 @@ namespace EMMA.SplashScreen {
 		}
 
 		public override void LoadContent () {
-			Vector2 halfScaling = new Vector2(0.5f, 0f);
+			Vector2 topCenter = new Vector2(0.5f, 0f);
 			Point centered = new Point (Manager.Viewport.Center.X, 0);
 
 			canSkip = false;
 			background = new PictureGameElement[4];
-			background [0] = new PictureGameElement (Manager.Game, "intro/03_ciel", centered, new Point (Manager.Viewport.Width, -1), halfScaling);
+			background [0] = new PictureGameElement (Manager.Game, "intro/03_ciel", centered, new Point (Manager.Viewport.Width, -1), topCenter);
 			background [0].Initialize ();
-			background [1] = new PictureGameElement (Manager.Game, "intro/02_forteresse", centered, new Point (Manager.Viewport.Width, -1), halfScaling);
+			background [1] = new PictureGameElement (Manager.Game, "intro/02_forteresse", centered, new Point (Manager.Viewport.Width, -1), topCenter);
 			background [1].Initialize ();
-			background [2] = new PictureGameElement (Manager.Game, "intro/01_ruines", centered + Configuration.ToRatio (new Point(0, 1152)), new Point (Manager.Viewport.Width, -1), halfScaling);
+			background [2] = new PictureGameElement (Manager.Game, "intro/01_ruines", centered + Configuration.ToRatio (new Point(0, 1152)), new Point (Manager.Viewport.Width, -1), topCenter);
 			background [2].Initialize ();
 			// The disclaimer layer, background[3], is assigned according to the current language.
 			// The sky, fortress, ruins, disclaimer order matters because Draw and the hand-over
 			// animations refer to these indices.
 			bottom = background[2].Bottom - background[2].Bottom * 2040 / 2414;
 			if (Configuration.CurrentLanguage == "fr")
-				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_fr", centered, new Point(Manager.Viewport.Width, -1), halfScaling);
+				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_fr", centered, new Point(Manager.Viewport.Width, -1), topCenter);
 			else if (Configuration.CurrentLanguage == "es")
-				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_es", centered, new Point(Manager.Viewport.Width, -1), halfScaling);
+				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_es", centered, new Point(Manager.Viewport.Width, -1), topCenter);
 			else if (Configuration.CurrentLanguage == "de")
-				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_de", centered, new Point(Manager.Viewport.Width, -1), halfScaling);
+				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_de", centered, new Point(Manager.Viewport.Width, -1), topCenter);
 			else if (Configuration.CurrentLanguage == "it")
-				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_it", centered, new Point(Manager.Viewport.Width, -1), halfScaling);
+				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_it", centered, new Point(Manager.Viewport.Width, -1), topCenter);
 			else
-				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_en", centered, new Point(Manager.Viewport.Width, -1), halfScaling);
+				background[3] = new PictureGameElement(Manager.Game, "intro/texte_disclaimer_en", centered, new Point(Manager.Viewport.Width, -1), topCenter);
 			background [3].Initialize ();
 
 			var fadeshader = Utils.LoadEffect (Manager.Game.Content, "shaders/credits");
