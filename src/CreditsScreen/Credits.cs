@@ -22,7 +22,7 @@ namespace EMMA.CreditsScreen
 
             TextGameElement _lastElement;
             Point position = new Point(bounds.Width / 2, 0);
-            Vector2 verticalCenter = new Vector2(0.5f, 0);
+            Vector2 topCenter = new Vector2(0.5f, 0);
             string[] titles = new string[]
             {
                 "credits-distribution", "OBNOTRA_LOGO",
@@ -86,21 +86,21 @@ namespace EMMA.CreditsScreen
                     // A height of -1 is passed next to a fixed width, so the logo height comes
                     // from the image once it is initialized. Initialize therefore has to run
                     // before Bounds.Height is read to advance position.
-                    PictureGameElement inkLogo = new PictureGameElement(Game, "pictos/credits_inkLogo", position, new Point(Configuration.ToRatio(320) / 2, -1), verticalCenter);
+                    PictureGameElement inkLogo = new PictureGameElement(Game, "pictos/credits_inkLogo", position, new Point(Configuration.ToRatio(320) / 2, -1), topCenter);
                     Add(inkLogo, -1);
                     inkLogo.Initialize();
                     position.Y += inkLogo.Bounds.Height;
                 }
                 else if (titles[i] == "MONOGAME")
                 {
-                    PictureGameElement monogameLogo = new PictureGameElement(Game, "pictos/credits_monogameLogo", position, new Point(Configuration.ToRatio(912) / 2, -1), verticalCenter);
+                    PictureGameElement monogameLogo = new PictureGameElement(Game, "pictos/credits_monogameLogo", position, new Point(Configuration.ToRatio(912) / 2, -1), topCenter);
                     Add(monogameLogo, -1);
                     monogameLogo.Initialize();
                     position.Y += monogameLogo.Bounds.Height;
                 }
                 else if (titles[i] == "OBNOTRA_LOGO")
                 {
-                    PictureGameElement obnotraLogo = new PictureGameElement(Game, "intro/Logo_Obnotra", position, new Point(Configuration.ToRatio(640) / 2, -1), verticalCenter);
+                    PictureGameElement obnotraLogo = new PictureGameElement(Game, "intro/Logo_Obnotra", position, new Point(Configuration.ToRatio(640) / 2, -1), topCenter);
                     Add(obnotraLogo, -1);
                     obnotraLogo.Initialize();
                     position.Y += obnotraLogo.Bounds.Height;
