@@ -22,14 +22,14 @@ namespace EMMA.CreditsScreen
         Rectangle creditsSource;
         Rectangle privacyPolicyLink;
         Button back;
-        bool mustHaveABackButton;
+        bool hasRestartButton;
         PictureGameElement cross;
         Vector2 creditsBoundSize;
         int creditsHeight, storedLineSpacing;
 
         public CreditsScreen(bool hasRestartButton)
         {
-            mustHaveABackButton = hasRestartButton;
+            this.hasRestartButton = hasRestartButton;
         }
 
         public override void LoadContent()
@@ -69,7 +69,7 @@ namespace EMMA.CreditsScreen
 
             Utils.AddLines(Manager.Game as TheGame, children, _lastElement, Color.White);
 
-            if(mustHaveABackButton)
+            if(hasRestartButton)
             {
                 back = new Button(Manager.Game, Constants.Get("options-restart").ToUpper(), null, Configuration.MainColor,
                     Color.White, new Point(margin, 0), Manager.Viewport.Width - margin * 2, false);
