@@ -21,7 +21,7 @@ namespace EMMA.CreditsScreen
         Rectangle creditsViewport;
         Rectangle creditsSource;
         Rectangle privacyPolicyLink;
-        Button back;
+        Button restartButton;
         bool hasRestartButton;
         PictureGameElement cross;
         Vector2 creditsBoundSize;
@@ -71,16 +71,16 @@ namespace EMMA.CreditsScreen
 
             if(hasRestartButton)
             {
-                back = new Button(Manager.Game, Constants.Get("options-restart").ToUpper(), null, Configuration.MainColor,
+                restartButton = new Button(Manager.Game, Constants.Get("options-restart").ToUpper(), null, Configuration.MainColor,
                     Color.White, new Point(margin, 0), Manager.Viewport.Width - margin * 2, false);
-                back.Initialize();
-                back.Move(null, Manager.Viewport.Height - margin - back.Bounds.Height);
-                back.Update(new GameTime());
+                restartButton.Initialize();
+                restartButton.Move(null, Manager.Viewport.Height - margin - restartButton.Bounds.Height);
+                restartButton.Update(new GameTime());
             }
 
             // The scrolling area lies between the last header element and the restart button, or
             // the bottom of the screen when there is no button.
-            creditsViewport = new Rectangle(0, _lastElement.Bottom, width, (back != null ? back.Top : Manager.Viewport.Height) - _lastElement.Bottom - margin);
+            creditsViewport = new Rectangle(0, _lastElement.Bottom, width, (restartButton != null ? restartButton.Top : Manager.Viewport.Height) - _lastElement.Bottom - margin);
 
             Credits creditsElem = new Credits(Manager.Game, creditsViewport);
             creditsElem.Initialize();
@@ -140,7 +140,7 @@ namespace EMMA.CreditsScreen
             (Manager.Game as TheGame).Fonts["Credits"].LineSpacing = storedLineSpacing;
 
             children.Dispose();
-            if (back != null) back.Dispose();
+            if (restartButton != null) restartButton.Dispose();
 
             if(credits != null)
                 for (int i = 0; i < credits.Length; ++i)
@@ -162,9 +162,9 @@ namespace EMMA.CreditsScreen
                 Manager.RemoveScreen(this);
             else if (touchManager.IsTapped(privacyPolicyLink))
                 (Manager.Game as TheGame).OpenLink(privacyPolicyURL);
-            if(back != null)
+            if(restartButton != null)
             {
-                if(touchManager.IsTapped(back))
+                if(touchManager.IsTapped(restartButton))
                 {
                     (Manager.Game as TheGame).Vibrate(false);
                     (Manager.Game as TheGame).RestartStory();
@@ -223,8 +223,8 @@ namespace EMMA.CreditsScreen
             Manager.SpriteBatch.End();
             
             Manager.BeginSpriteBatch(Manager.SpriteBatch);
-            if (back != null)
-                back.Draw(gameTime, Manager.SpriteBatch);
+            if (restartButton != null)
+                restartButton.Draw(gameTime, Manager.SpriteBatch);
         }
     }
 }
