@@ -92,11 +92,11 @@ namespace EMMA.CreditsScreen
             SpriteBatch tmpSpriteBatch = new SpriteBatch(Manager.Game.GraphicsDevice);
 
             Point location = creditsElem.Location;
-            Point _p = Point.Zero;
+            Point stripOffset = Point.Zero;
             // The credits are drawn one strip at a time. Before each strip the element is shifted
             // up by the height already rendered, so the next 2048 rows fall at the top of the
             // target.
-            creditsElem.Move(_p);
+            creditsElem.Move(stripOffset);
             creditsElem.Update(dummyGameTime, Point.Zero);
 
             credits = new RenderTarget2D[(int)Math.Ceiling(creditsHeight / 2048f)];
@@ -116,8 +116,8 @@ namespace EMMA.CreditsScreen
 
                 creditsBoundSize += credits[i].Bounds.Size.ToVector2();
 
-                _p.Y -= lines;
-                creditsElem.Move(_p);
+                stripOffset.Y -= lines;
+                creditsElem.Move(stripOffset);
                 creditsElem.Update(dummyGameTime, Point.Zero);
             }
             // The element is moved back and updated before it is disposed. After that only the
