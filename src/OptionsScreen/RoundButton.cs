@@ -7,7 +7,7 @@ namespace EMMA.OptionsScreen
 	{
 		private short maskID;
 		private Texture2D mask;
-		private Point[] _masks;
+		private Point[] maskOffsets;
 		private Rectangle[] masks;
 
 		public RoundButton(Game game, short maskID, string text, string iconTextureName, Color background, Color foreground, Point pos, int width, bool iconAsideText = false)
@@ -29,7 +29,7 @@ namespace EMMA.OptionsScreen
 
 			// Offsets are relative to the button: top-left, top-right, bottom-right, bottom-left.
 			// For a 200x60 button with a 10x10 scaled mask: (0,0), (190,0), (190,50), (0,50).
-			_masks = new Point[4]
+			maskOffsets = new Point[4]
 			{
 				Point.Zero,
 				new Point(bounds.Width - mask_shift.X, 0),
@@ -49,10 +49,10 @@ namespace EMMA.OptionsScreen
 
 			masks = new Rectangle[4]
 			{
-				new Rectangle(_masks[0] + bounds.Location, mask_shift),
-				new Rectangle(_masks[1] + bounds.Location, mask_shift),
-				new Rectangle(_masks[2] + bounds.Location, mask_shift),
-				new Rectangle(_masks[3] + bounds.Location, mask_shift)
+				new Rectangle(maskOffsets[0] + bounds.Location, mask_shift),
+				new Rectangle(maskOffsets[1] + bounds.Location, mask_shift),
+				new Rectangle(maskOffsets[2] + bounds.Location, mask_shift),
+				new Rectangle(maskOffsets[3] + bounds.Location, mask_shift)
 			};
 		}
 
@@ -72,7 +72,7 @@ namespace EMMA.OptionsScreen
 
 				// Only the location is refreshed each frame; the size stays as defined at the last
 				// resize.
-				maskRect.Location = _masks[i] + Bounds.Location;
+				maskRect.Location = maskOffsets[i] + Bounds.Location;
 			}
 		}
 
