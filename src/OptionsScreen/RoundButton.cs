@@ -15,10 +15,10 @@ namespace EMMA.OptionsScreen
 		{
 			this.maskID = maskID;
 			mask = Configuration.MessageMasks[this.maskID];
-			define_Masks();
+			defineMaskOffsets();
 		}
 
-		private void define_Masks()
+		private void defineMaskOffsets()
 		{
 			if (mask == null)
 				return;
@@ -59,7 +59,7 @@ namespace EMMA.OptionsScreen
 		public override void Resize(Point size)
 		{
 			base.Resize(size);
-			define_Masks();
+			defineMaskOffsets();
 		}
 
 		public override void Update(GameTime gameTime, Point translation)
