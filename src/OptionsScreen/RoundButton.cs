@@ -25,16 +25,16 @@ namespace EMMA.OptionsScreen
 
 			// The mask texture's size is scaled by the screen ratio, so each corner mask covers
 			// that scaled square.
-			Point mask_shift = Configuration.ToRatio(mask.Bounds.Size);
+			Point maskSize = Configuration.ToRatio(mask.Bounds.Size);
 
 			// Offsets are relative to the button: top-left, top-right, bottom-right, bottom-left.
 			// For a 200x60 button with a 10x10 scaled mask: (0,0), (190,0), (190,50), (0,50).
 			maskOffsets = new Point[4]
 			{
 				Point.Zero,
-				new Point(bounds.Width - mask_shift.X, 0),
-				bounds.Size - mask_shift,
-				new Point(0, bounds.Height - mask_shift.Y)
+				new Point(bounds.Width - maskSize.X, 0),
+				bounds.Size - maskSize,
+				new Point(0, bounds.Height - maskSize.Y)
 			};
 
 			defineMasks();
@@ -45,14 +45,14 @@ namespace EMMA.OptionsScreen
 			if (mask == null)
 				return;
 
-			Point mask_shift = Configuration.ToRatio(mask.Bounds.Size);
+			Point maskSize = Configuration.ToRatio(mask.Bounds.Size);
 
 			masks = new Rectangle[4]
 			{
-				new Rectangle(maskOffsets[0] + bounds.Location, mask_shift),
-				new Rectangle(maskOffsets[1] + bounds.Location, mask_shift),
-				new Rectangle(maskOffsets[2] + bounds.Location, mask_shift),
-				new Rectangle(maskOffsets[3] + bounds.Location, mask_shift)
+				new Rectangle(maskOffsets[0] + bounds.Location, maskSize),
+				new Rectangle(maskOffsets[1] + bounds.Location, maskSize),
+				new Rectangle(maskOffsets[2] + bounds.Location, maskSize),
+				new Rectangle(maskOffsets[3] + bounds.Location, maskSize)
 			};
 		}
 
