@@ -43,7 +43,7 @@ namespace EMMA.ConversationScreen
 
 		public void evolveMusic()
 		{
-			((TheGame)Game).UpdateMusic(-2);
+			((TheGame)Game).UpdateMusic((int)MusicManager.OpCode.EVOLVE);
 			((TheGame)Game).ConversationScreen.RemoveFocusHandler(null, evolveMusic);
 		}
 

@@ -267,7 +267,7 @@ namespace EMMA.IntroScreen
 						loadPart(steps[idx].Item1);
 
 						if (steps[idx].Item1 == 2)
-							((TheGame)Manager.Game).UpdateMusic(-2);
+							((TheGame)Manager.Game).UpdateMusic((int)MusicManager.OpCode.EVOLVE);
 
 						messages = new MessageManager(Manager.Game, steps[idx].Item2);
 						messages.Initialize();
@@ -346,7 +346,7 @@ namespace EMMA.IntroScreen
 						skipButton._Dispose();
 						skipButton = null;
 
-						((TheGame)Manager.Game).UpdateMusic(-1);
+						((TheGame)Manager.Game).UpdateMusic((int)MusicManager.OpCode.STOP);
 
 						Manager.AddScreen(nextScreen, this);
 						nextScreen.Start();
