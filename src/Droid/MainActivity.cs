@@ -143,13 +143,13 @@ namespace EMMA.Droid
 
 		bool GetOBBPermissionsGranted()
 		{
-			bool obbPermissionsMetro = true;
+			bool granted = true;
 			for (int i = 0; i < PERMISSIONS_OBB.Length; i++)
 			{
 				var res = ContextCompat.CheckSelfPermission(this, PERMISSIONS_OBB[i]);
-				obbPermissionsMetro &= (res == Permission.Granted);
+				granted &= (res == Permission.Granted);
 			}
-			return obbPermissionsMetro;
+			return granted;
 		}
 
 		public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
