@@ -36,9 +36,9 @@ namespace EMMA.ConversationScreen
 		/// </summary>
 		int startMusic()
 		{
-			int i = ((TheGame)Game).UpdateMusic(5);
+			int duration = ((TheGame)Game).UpdateMusic(5);
 			((TheGame)Game).ConversationScreen.RemoveFocusHandler(null, () => startMusic());
-			return i;
+			return duration;
 		}
 
 		public void evolveMusic()
