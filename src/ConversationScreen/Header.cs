@@ -41,19 +41,19 @@ namespace EMMA.ConversationScreen
             nourStateText.Initialize();
 
 
-            // Medaillon of Nour
+            // Medallion of Nour
             int iconHeight = bounds.Height - 2 * Header.padding.Y;
             int iconPosY = bounds.Height / 2;
             Point iconSize = new Point(0, iconHeight);
-            GameElement medaillon = new PictureGameElement(Game, "medaillon",
+            GameElement medallion = new PictureGameElement(Game, "medaillon",
                 new Point(Header.padding.X, iconPosY),
                 iconSize,
                 new Vector2(0f, 0.5f));
-            medaillon.Initialize();
-            this.Add(medaillon);
+            medallion.Initialize();
+            this.Add(medallion);
 
             // Name and status of current speaker
-            Point textTopLeft = new Point(medaillon.Right + Configuration.ToRatio(56), Configuration.ToRatio(26));
+            Point textTopLeft = new Point(medallion.Right + Configuration.ToRatio(56), Configuration.ToRatio(26));
             title.Move(textTopLeft.X, textTopLeft.Y);
             this.nourStateText.Move(textTopLeft.X, bounds.Height - Configuration.ToRatio(26));
             this.nourStateText.Update(new GameTime());
@@ -90,7 +90,7 @@ namespace EMMA.ConversationScreen
 
             // Status Coloured Circle
             var circleSize = new Point(iconHeight / 4);
-            var circlePosition = new Point(medaillon.Right + circleSize.X / 3,
+            var circlePosition = new Point(medallion.Right + circleSize.X / 3,
                 this.Bounds.Bottom - Configuration.ToRatio(42));
 
             this.nourStateCircle = new Dictionary<NourState, PictureGameElement>();
