@@ -119,7 +119,7 @@ namespace EMMA.ConversationScreen
         public void MakeMapButtonGlow()
         {
             this.cancelGlowIfNeeded();
-            // Starts with a fade-in; each fade-in and fade-out pair lowers n by one, so 10 gives
+            // Starts with a fade-in; each fade-in and fade-out pair lowers glowsLeft by one, so 10 gives
             // ten full glows ending on a fade-out to 0.
             this.glowOutIsDone(10);
         }
@@ -134,7 +134,7 @@ namespace EMMA.ConversationScreen
             }
         }
 
-        private void glowInIsDone(short n)
+        private void glowInIsDone(short glowsLeft)
         {
             this.mapGlow = new Animation(Game, new Animation.Setter((float value, bool isDone) =>
             {
@@ -145,15 +145,15 @@ namespace EMMA.ConversationScreen
                 this.mapGlowed.Alpha = value;
                 if (isDone)
                 {
-                    if (n > 0)
-                        this.glowOutIsDone(n);
+                    if (glowsLeft > 0)
+                        this.glowOutIsDone(glowsLeft);
                     else
                         this.mapGlow = null;
                 }
             }), new CubicOutInterpolator(1f, 0f, 500f), 0f);
         }
 
-        private void glowOutIsDone(short n)
+        private void glowOutIsDone(short glowsLeft)
         {
             this.mapGlow = new Animation(Game, new Animation.Setter((float value, bool isDone) =>
             {
@@ -161,7 +161,7 @@ namespace EMMA.ConversationScreen
                     return;
                 this.mapGlowed.Alpha = value;
                 if (isDone)
-                    this.glowInIsDone((short)(n - 1));
+                    this.glowInIsDone((short)(glowsLeft - 1));
             }), new CubicOutInterpolator(0f, 1f, 500f), 0f);
         }
 
