@@ -405,7 +405,7 @@ namespace EMMA.ConversationScreen
             Story.Start(messages);
         }
 
-        public void PauseFor(int n)
+        public void PauseFor(int ms)
         {
             // A negative remainder from frame overshoot is cleared first, so it does not shorten
             // the new pause.
@@ -414,7 +414,7 @@ namespace EMMA.ConversationScreen
                 pauseFor = 0;
             }
             
-            pauseFor += n;
+            pauseFor += ms;
         }
 
         public override void LoseFocus()
