@@ -317,9 +317,8 @@ namespace EMMA.ConversationScreen
 			Resize(null, bounds.Height + heightDelta);
 			ScrollToBottom(true);
 
-			var game = (TheGame)Game;
 			if(animate) {
-				game.PlaySound(String.Format("snd__message_{0}", direction == Message.Direction.In ? "in" : "out"));
+				((TheGame)Game).PlaySound(String.Format("snd__message_{0}", direction == Message.Direction.In ? "in" : "out"));
 			}
 
 			return message;
