@@ -444,7 +444,7 @@ namespace EMMA.ConversationScreen
 		public void TickMessages() {
 			foreach(GameElement child in children) {
 				if(child is Message) {
-					Utils.TickMessage((child as Message));
+					Utils.TickMessage(child as Message);
 				}
 			}
 		}
