@@ -143,8 +143,8 @@ namespace EMMA.ConversationScreen
             return Bounds;
         }
 
-        public EmojiChoice(Game game, int emoji, int index, Point position, int height)
-            : base(game, emoji, 0, position, height)
+        public EmojiChoice(Game game, int emojiCode, int index, Point position, int height)
+            : base(game, emojiCode, 0, position, height)
         {
             this.index = index;
         }
