@@ -102,7 +102,7 @@ namespace EMMA.ConversationScreen
             int lineHeight = (int)measureStringHeightAtRatio(" ");
 
             //* This defines the width of the character used to mask the space taken by each emoji
-            int emojiWidth = (int)measureStringWidthAtRatio(Constants.NonBreakingSpace);
+            int nonBreakingSpaceWidth = (int)measureStringWidthAtRatio(Constants.NonBreakingSpace);
 
             int currentLine = 0;
             string line = "";
@@ -131,7 +131,7 @@ namespace EMMA.ConversationScreen
                             emojis.Add(emoji);
 
                             // We mask the emoji in the string with a non breaking space
-                            for(int i = 0; i * emojiWidth <= emoji.Bounds.Width; i++)
+                            for(int i = 0; i * nonBreakingSpaceWidth <= emoji.Bounds.Width; i++)
                             {
                                 line += Constants.NonBreakingSpace;
                             }
