@@ -122,10 +122,10 @@ namespace EMMA.ConversationScreen
                     {
                         try
                         {
-                            var p = new Point(padding.X + (int)measureStringWidthAtRatio(line), padding.Y + currentLine * lineHeight);
+                            var position = new Point(padding.X + (int)measureStringWidthAtRatio(line), padding.Y + currentLine * lineHeight);
                             // The emoji's index counts the finished text plus the current line,
                             // which still holds the placeholder spaces of earlier emojis.
-                            Emoji emoji = new Emoji(Game, Emoji.EmojiCode(text), wrappedText.Length + line.Length /* We ignore the length of nonBreakingSpaces since there are only there to fake emojis, not to match wrappedText */, p, lineHeight);
+                            Emoji emoji = new Emoji(Game, Emoji.EmojiCode(text), wrappedText.Length + line.Length /* We ignore the length of nonBreakingSpaces since there are only there to fake emojis, not to match wrappedText */, position, lineHeight);
                             emoji.Initialize();
                             // We add it to the list of emojis
                             emojis.Add(emoji);
