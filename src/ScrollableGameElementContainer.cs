@@ -112,7 +112,7 @@ namespace EMMA
 		{
 			float unclamped = translation.Y;
 			// The arguments are given as (max, min) because scrolling down uses negative values.
-			translation.Y = (int)MathHelper.Clamp(translation.Y, maxYTranslation, minYTranslation);
+			translation.Y = MathHelper.Clamp(translation.Y, maxYTranslation, minYTranslation);
 			if (unclamped != translation.Y)
 			{
 				++nClamps;
