@@ -62,10 +62,10 @@ namespace EMMA
 		{
 			// Children are placed in screen space, offset by both the container's position and its
 			// scroll.
-			Point t = bounds.Location + translation;
+			Point offset = bounds.Location + translation;
 			foreach (GameElement element in children)
 			{
-				element.Update(gameTime, t);
+				element.Update(gameTime, offset);
 			}
 		}
 		public override void HandleInput(TouchManager touchManager)
