@@ -508,18 +508,18 @@ namespace EMMA
             this.callback = defaultCallback;
         }
 
-        public void AddAnimation(string name, int[] frames, int[] framesSpeed)
+        public void AddAnimation(string name, int[] frames, int[] frameDurations)
         {
             // Each entry pairs a frame index with how many milliseconds it stays shown; frames and
-            // framesSpeed must be the same length.
+            // frameDurations must be the same length.
             this.definitions[name] = new Tuple<int, int>[frames.Length];
             for (int i = 0; i < frames.Length; i++)
-                this.definitions[name][i] = new Tuple<int, int>(frames[i], framesSpeed[i]);
+                this.definitions[name][i] = new Tuple<int, int>(frames[i], frameDurations[i]);
         }
 
-        public void AddAnimation(string name, int[] frames, int framesSpeed)
+        public void AddAnimation(string name, int[] frames, int frameDuration)
         {
-            AddAnimation(name, frames, Enumerable.Repeat(framesSpeed, frames.Length).ToArray());
+            AddAnimation(name, frames, Enumerable.Repeat(frameDuration, frames.Length).ToArray());
         }
 
         public delegate void AnimationCallback(AnimatedPictureGameElement x);
