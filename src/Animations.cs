@@ -82,9 +82,9 @@ namespace EMMA
 
         protected override float doTheMath()
         {
-            var i = this.elapsedTime / time;
+            var t = this.elapsedTime / time;
             // Quartic ease-in: at t = 0.5 only 6.25% of the range is covered.
-            return (limits.Item2 - limits.Item1) * (i * i * i * i) + limits.Item1;
+            return (limits.Item2 - limits.Item1) * (t * t * t * t) + limits.Item1;
         }
     }
 
