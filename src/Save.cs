@@ -18,17 +18,17 @@ namespace EMMA
 		public int PostChoiceMessageNumber;
 		public int LastMessageID;
 
-		public Save(JToken s)
+		public Save(JToken json)
 		{
-			InkSave = (string)s["ctnt"];
-			NourState = (NourState)(int)s["nstt"];
+			InkSave = (string)json["ctnt"];
+			NourState = (NourState)(int)json["nstt"];
 			// "d" holds DateTime ticks, not a formatted date.
-			Time = new DateTime((long)s["d"]);
-			PausedAt = (long)s["pa"];
-			TimeElapsed = (long)s["te"];
-			LastChoicePath = (string)s["lstc"];
-			PostChoiceMessageNumber = (int)s["nm"];
-			LastMessageID = (int)s["lmid"];
+			Time = new DateTime((long)json["d"]);
+			PausedAt = (long)json["pa"];
+			TimeElapsed = (long)json["te"];
+			LastChoicePath = (string)json["lstc"];
+			PostChoiceMessageNumber = (int)json["nm"];
+			LastMessageID = (int)json["lmid"];
 		}
 	}
 
