@@ -46,14 +46,14 @@ namespace EMMA
 		/// Blur takes its X from element 6 and its Y from element 5. Downloaded is true only when
 		/// element 7 equals 1.
 		/// </summary>
-		public Selfie(Newtonsoft.Json.Linq.JArray s)
+		public Selfie(Newtonsoft.Json.Linq.JArray json)
 		{
-			this.Name = (string)s[1];
-			this.Location = (int)s[2];
-			this.Rotation = (float)s[3];
-			this.Translation = (float)s[4];
-			this.Blur = new Microsoft.Xna.Framework.Vector2((float)s[6], (float)s[5]);
-			this.Downloaded = (int)s[7] == 1;
+			this.Name = (string)json[1];
+			this.Location = (int)json[2];
+			this.Rotation = (float)json[3];
+			this.Translation = (float)json[4];
+			this.Blur = new Microsoft.Xna.Framework.Vector2((float)json[6], (float)json[5]);
+			this.Downloaded = (int)json[7] == 1;
 		}
 
 		public Selfie(string name, int location, float rotation, float translation, Microsoft.Xna.Framework.Vector2 blur, bool downloaded)
