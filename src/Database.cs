@@ -133,12 +133,12 @@ namespace EMMA
         /// Writes to the given DB
         /// </summary>
         /// <param name="DBPath">The DB's absolute path</param>
-        /// <param name="o">The new object to write to the DB</param>
-        private void write(string DBPath, JToken o)
+        /// <param name="json">The new object to write to the DB</param>
+        private void write(string DBPath, JToken json)
         {
             // Every write replaces the whole file; a failure midway can leave a truncated file
             // that the next read cannot parse.
-            File.WriteAllText(DBPath, o.ToString(Newtonsoft.Json.Formatting.None));
+            File.WriteAllText(DBPath, json.ToString(Newtonsoft.Json.Formatting.None));
         }
 
         /// <summary>
