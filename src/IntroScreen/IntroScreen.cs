@@ -316,7 +316,7 @@ namespace EMMA.IntroScreen
 
 		public override void HandleInputs(GameTime gameTime, TouchManager touchManager)
 		{
-			if (GamePad.GetState(0).Buttons.Back == ButtonState.Pressed)
+			if (GamePad.GetState(PlayerIndex.One).Buttons.Back == ButtonState.Pressed)
 			{
 				Microsoft.Xna.Framework.Game.Activity?.MoveTaskToBack(true);
 			}
