@@ -68,11 +68,9 @@ namespace EMMA.OptionsScreen
 
 			for (short i = 0; masks != null && i < masks.Length; i++)
 			{
-				ref var maskRect = ref masks[i];
-
 				// Only the location is refreshed each frame; the size stays as defined at the last
 				// resize.
-				maskRect.Location = maskOffsets[i] + Bounds.Location;
+				masks[i].Location = maskOffsets[i] + Bounds.Location;
 			}
 		}
 
